@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using NControl.Abstractions;
 using NGraphics;
 using AlsaRex.Helpers;
+using Color = Xamarin.Forms.Color;
+using Point = NGraphics.Point;
 
 namespace AlsaRex.Controls
 {

@@ -3,6 +3,7 @@ using NGraphics;
 using AlsaRex.Helpers;
 using Xamarin.Forms;
 using Color = NGraphics.Color;
+using Rect = NGraphics.Rect;
 
 namespace AlsaRex.Controls
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AlsaRex.BL;
 using AlsaRex.Helpers;
 using AlsaRex.Model;
 using AlsaRex.Resx;
@@ -216,7 +215,7 @@ namespace AlsaRex.DataClasses
                     Uptime = ap.Uptime != null ? (int)ap.Uptime.Value : 0
                 };
 
-			  p.FuelLeft = (float)unit.Taring.GetTared(p.FuelLeft);
+			  p.FuelLeft = (float)unit.GetTared(0, p.FuelLeft);
 
 		        if (useGeo && p.Special != null && p.Special.Count > 0 && p.Special.ContainsKey("Address"))
 		        {

@@ -10,6 +10,7 @@ using AlsaRex.ViewModel;
 using AlsaRex.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
+using Position = Xamarin.Forms.GoogleMaps.Position;
 
 #endregion
 

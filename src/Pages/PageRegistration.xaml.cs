@@ -3,7 +3,6 @@ using AlsaRex.Controls;
 using AlsaRex.Exts;
 using AlsaRex.Helpers;
 using AlsaRex.Resx;
-using AlsaRex.Services.Interfase;
 using Xamarin.Forms;
 
 namespace AlsaRex.Pages

@@ -1,0 +1,9 @@
+namespace AlsaRex.Model
+{
+    /// <summary>
+    /// Sensor calibration of a unit; the app reads none of its members.
+    /// </summary>
+    public class Calibration
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace AlsaRex.Model
+{
+    public enum ContactType
+    {
+        TE_PUSH
+    }
+}
