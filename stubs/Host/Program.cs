@@ -1,0 +1,31 @@
+// Stands in for the phone's owner: starts the app (--data DIR, --server URL) and passes typed commands,
+// or the lines of a file piped in, to the phone until quit or the end of the input.
+using System;
+using Host;
+
+var data = "data";
+var server = "http://127.0.0.1:5080/";
+for (var i = 0; i + 1 < args.Length; i++)
+{
+    if (args[i] == "--data") data = args[++i];
+    else if (args[i] == "--server") server = args[++i];
+}
+
+var piped = Console.IsInputRedirected;
+var phone = new Phone(server, data)
+{
+    ReadAnswer = () =>
+    {
+        var answer = Console.ReadLine();
+        if (piped) Console.WriteLine(answer);
+        return answer;
+    }
+};
+phone.Run("");
+string line;
+while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+{
+    if (piped) Console.WriteLine("> " + line);
+    phone.Run(line);
+}
+phone.Run("quit");

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using Host;
+using Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// One server stand-in on a free loopback port for the whole run; each test starts the app through the
+    /// host's own setup on a fresh data folder.
+    /// </summary>
+    public static class AppFixture
+    {
+        static TrackingServer server;
+
+        public static TrackingServer Server
+        {
+            get
+            {
+                if (server == null)
+                {
+                    server = new TrackingServer(0);
+                    server.Start();
+                }
+                return server;
+            }
+        }
+
+        public static string NewDataFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "client-tests", Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
+        /// Starts the app on a data folder (a fresh one by default) against the server.
+        /// </summary>
+        public static Phone Start(string dataFolder = null)
+        {
+            Phone.Setup();
+            return new Phone(Server.Url, dataFolder ?? NewDataFolder());
+        }
+
+        /// <summary>
+        /// Starts the app and signs in through the sign-in page.
+        /// </summary>
+        public static Phone SignIn(string login = "alex", string password = "alex123")
+        {
+            var phone = Start();
+            phone.Run("type 3 " + login);
+            phone.Run("type 4 " + password);
+            phone.Run("tap 5");
+            return phone;
+        }
+    }
+}
