@@ -51,6 +51,8 @@ namespace AlsaRex.Pages
         {
             Indicator.Color = Design.ButtonText;
             ProgramData.PMap = this;
+            // Before the map: its first refresh may call SortUnits while this constructor runs.
+            _vUnits = new ViewUnits();
 
             // With no selected unit, or a selected unit with no last position, the map opens on a
             // fixed center with a 2 km radius.
@@ -59,7 +61,6 @@ namespace AlsaRex.Pages
             else
                 vMap = new ViewMap(MapModes.SingleUnit, MapSpan.FromCenterAndRadius(ProgramData.SelectedUnit.LastPos != null ? new Position(ProgramData.SelectedUnit.LastPos.Latitude, ProgramData.SelectedUnit.LastPos.Longitude) : new Position(55.75, 37.61), Distance.FromKilometers(2)));
 
-            _vUnits = new ViewUnits();
             _vUser = new ViewUser();
             _vMessages = new ViewNewsAndMessages();
             vUnit = new ViewUnit();
@@ -207,6 +208,7 @@ namespace AlsaRex.Pages
             bSettings.IsSelected = activeView == Views.Settings;
 
             if (activeView == Views.Map) bMap.SetExtraImageVisible();
+            if (activeView == Views.Unit) vUnit.UpdateCaps();
 
             Rl.ForceLayout();
 

@@ -63,13 +63,15 @@ namespace Host
         }
 
         /// <summary>
-        /// Boots the phone: the app starts against the server with its files in dataDir.
+        /// Boots the phone: the app starts against the server with its files in dataDir and its first screen is printed.
         /// </summary>
         public Phone(string server, string dataDir)
         {
             Setup();
             _current = this;
             PlatformServices.Loop = _loop;
+            // Forms queues no relayout while one is pending, and one queued on an earlier phone's loop never runs.
+            typeof(Layout).GetField("s_relayoutInProgress", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
             Ticker.SetDefault(new LoopTicker());
             Directory.CreateDirectory(dataDir);
             ProgramData.Folder = Path.GetFullPath(dataDir);
@@ -82,6 +84,7 @@ namespace Host
                 App.SendStart();
                 Track();
                 Settle();
+                Print();
             }
         }
 

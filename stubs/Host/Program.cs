@@ -21,7 +21,6 @@ var phone = new Phone(server, data)
         return answer;
     }
 };
-phone.Run("");
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 {
