@@ -421,7 +421,7 @@ namespace AlsaRex.DataClasses
 
             lengthTrack = String.Format("{0}", LengthGPS.ToString("N2"));
             if (unit.Capabilities.Milage == true && !Double.IsNaN(Length))
-              lengthTrack += " / " + (Math.Round(Length / 100) / 10);
+              lengthTrack += " / " + (Math.Round(Length * 10) / 10);
 		}
 
         /// <summary>
@@ -486,12 +486,12 @@ namespace AlsaRex.DataClasses
 
         public string TrackStart
         {
-            get { return StartReport.ToString("HH:mm dd:MM:yy"); }
+            get { return StartReport.ToLocalTime().ToString("HH:mm dd:MM:yy"); }
         }
 
         public string TrackEnd
         {
-            get { return EndReport.ToString("HH:mm dd:MM:yy"); }
+            get { return EndReport.ToLocalTime().ToString("HH:mm dd:MM:yy"); }
         }
 
         public string Traveled 
