@@ -139,18 +139,14 @@ namespace Xamarin.Forms.GoogleMaps
     public enum PinType
     {
         Generic,
-        Place,
-        SavedPin,
-        SearchResult
+        Place
     }
 
     public enum MapType
     {
         Street,
         Satellite,
-        Hybrid,
-        Terrain,
-        None
+        Hybrid
     }
 
     public class Pin : BindableObject
