@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
 using Server;
 using Xunit;
@@ -41,6 +42,16 @@ namespace Client.Tests
         {
             Phone.Setup();
             return new Phone(Server.Url, dataFolder ?? NewDataFolder());
+        }
+
+        /// <summary>
+        /// Runs a host command on the nth element of the last printed page whose line holds the text; numbers
+        /// shift as pins, lines and cards come and go.
+        /// </summary>
+        public static string Do(Phone phone, string screen, string verb, string text, string value = "", int nth = 0)
+        {
+            var line = screen.Substring(screen.LastIndexOf("== ")).Split('\n').Where(l => l.Contains(text)).ElementAt(nth);
+            return phone.Run((verb + " " + line.Trim().Split(' ')[0] + " " + value).Trim());
         }
 
         /// <summary>

@@ -40,10 +40,7 @@ namespace Client.Tests
             /// </summary>
             public string Do(string verb, string text, string value = "", int nth = 0)
             {
-                var page = Screen.Substring(Screen.LastIndexOf("== "));
-                var line = page.Split('\n').Where(l => l.Contains(text)).ElementAt(nth);
-                Screen = phone.Run((verb + " " + line.Trim().Split(' ')[0] + " " + value).Trim());
-                return Screen;
+                return Screen = AppFixture.Do(phone, Screen, verb, text, value, nth);
             }
 
             public string Open(string title) => Do("tap", "label \"" + title + "\"");

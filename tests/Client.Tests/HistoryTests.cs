@@ -7,6 +7,7 @@ using AlsaRex.Model;
 using AlsaRex.Views;
 using Host;
 using Xunit;
+using static Client.Tests.AppFixture;
 
 namespace Client.Tests
 {
@@ -16,15 +17,6 @@ namespace Client.Tests
     public class HistoryTests
     {
         static readonly DateTime T0 = new DateTime(2026, 1, 5, 8, 0, 0, DateTimeKind.Utc);
-
-        /// <summary>
-        /// Runs a host command on the first element of the screen whose line holds the text.
-        /// </summary>
-        static string Do(Phone phone, string screen, string verb, string text, string value = "", int nth = 0)
-        {
-            var line = Page(screen).Where(l => l.Contains(text)).ElementAt(nth);
-            return phone.Run((verb + " " + line.Trim().Split(' ')[0] + " " + value).Trim());
-        }
 
         static string[] Page(string screen) => screen.Substring(screen.LastIndexOf("== ")).Split('\n');
 

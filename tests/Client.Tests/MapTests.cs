@@ -12,18 +12,9 @@ namespace Client.Tests
 {
     public class MapTests
     {
-        /// <summary>
-        /// The number of the first element on the last printed screen whose line holds the text.
-        /// </summary>
-        static int No(string screen, string text)
-        {
-            var page = screen.Substring(screen.LastIndexOf("== ", StringComparison.Ordinal));
-            return int.Parse(Regex.Match(page, @"(\d+) [^\n]*" + Regex.Escape(text)).Groups[1].Value);
-        }
-
         static string Tap(Phone phone, string screen, string text)
         {
-            return phone.Run("tap " + No(screen, text));
+            return AppFixture.Do(phone, screen, "tap", text);
         }
 
         static string PinAt(string screen, string label)
@@ -115,13 +106,11 @@ namespace Client.Tests
                     + string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F5}, {1:F5}", unit.LastPos.Latitude, unit.LastPos.Longitude), screen);
             }
             Assert.Contains("row: status #000000 | Minivan (E104EE77) | No position yet", screen);
-            var search = No(screen, "entry [Search]");
-
-            Assert.Equal(new[] { "Truck" }, Rows(phone.Run("type " + search + " tRuck")));
-            Assert.Equal(new[] { "Sedan" }, Rows(phone.Run("type " + search + " c103")));
-            Assert.Equal(new[] { "Minivan" }, Rows(phone.Run("type " + search + " 354868050000104")));
-            Assert.Equal(new[] { "Van" }, Rows(phone.Run("type " + search + " +79990000101")));
-            screen = phone.Run("type " + search + " zzz");
+            Assert.Equal(new[] { "Truck" }, Rows(AppFixture.Do(phone, screen, "type", "entry [Search]", "tRuck")));
+            Assert.Equal(new[] { "Sedan" }, Rows(AppFixture.Do(phone, screen, "type", "entry [Search]", "c103")));
+            Assert.Equal(new[] { "Minivan" }, Rows(AppFixture.Do(phone, screen, "type", "entry [Search]", "354868050000104")));
+            Assert.Equal(new[] { "Van" }, Rows(AppFixture.Do(phone, screen, "type", "entry [Search]", "+79990000101")));
+            screen = AppFixture.Do(phone, screen, "type", "entry [Search]", "zzz");
             Assert.Empty(Rows(screen));
             screen = Tap(phone, screen, "button (zoomIn)");
             Assert.Equal(4, Rows(screen).Length);

@@ -12,13 +12,11 @@ namespace Client.Tests
     public class SessionTests
     {
         /// <summary>
-        /// Taps (or swipes down) the first element on the screen whose line holds the text; numbers
-        /// shift as pins and lines come and go.
+        /// Taps (or swipes down) the element of the current page whose line holds the text.
         /// </summary>
         static string Tap(Phone phone, string text, string verb = "tap")
         {
-            var line = phone.Run("").Split('\n').First(l => l.Contains(text) && char.IsDigit(l.TrimStart().FirstOrDefault()));
-            return phone.Run(verb + " " + line.TrimStart().Split(' ')[0] + (verb == "swipe" ? " down" : ""));
+            return AppFixture.Do(phone, phone.Run(""), verb, text, verb == "swipe" ? "down" : "");
         }
 
         static Phone SignIn(string folder, bool save)
