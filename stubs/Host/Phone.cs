@@ -64,8 +64,9 @@ namespace Host
 
         /// <summary>
         /// Boots the phone: the app starts against the server with its files in dataDir and its first screen is printed.
+        /// fromNotification: the user opened the app by tapping a notification; location: the phone's GPS fix, if any.
         /// </summary>
-        public Phone(string server, string dataDir)
+        public Phone(string server, string dataDir, bool fromNotification = false, Position? location = null)
         {
             Setup();
             _current = this;
@@ -79,8 +80,13 @@ namespace Host
             using (Enter())
             {
                 App = new App();
+                if (fromNotification) ProgramData.Settings.OpenNotifications = true;
                 Enable(App);
-                App.DescendantAdded += (s, e) => Enable(e.Element);
+                App.DescendantAdded += (s, e) =>
+                {
+                    Enable(e.Element);
+                    if (e.Element is ExtMap map) Attach(map, location);
+                };
                 App.SendStart();
                 Track();
                 Settle();
@@ -326,6 +332,19 @@ namespace Host
         {
             foreach (var e in new[] { element }.Concat(element.Descendants()).OfType<VisualElement>())
                 e.IsPlatformEnabled = true;
+        }
+
+        /// <summary>
+        /// The map renderer's part: zoom halves or doubles the radius around the same centre; showing the
+        /// phone's location moves the map to the phone's fix when it has one.
+        /// </summary>
+        static void Attach(ExtMap map, Position? location)
+        {
+            map.SetZoomInOut += zoomIn => map.MoveToRegion(MapSpan.FromCenterAndRadius(map.VisibleRegion.Center, Distance.FromMeters(map.VisibleRegion.Radius.Meters * (zoomIn ? 0.5 : 2))));
+            map.SetLocation += enable =>
+            {
+                if (enable && location.HasValue) map.CurrPhonePos = location.Value;
+            };
         }
 
         void Print()

@@ -36,12 +36,12 @@ namespace Client.Tests
         }
 
         /// <summary>
-        /// Starts the app on a data folder (a fresh one by default) against the server.
+        /// Starts the app on a data folder (a fresh one by default) against the server, opened from a notification or not.
         /// </summary>
-        public static Phone Start(string dataFolder = null)
+        public static Phone Start(string dataFolder = null, bool fromNotification = false)
         {
             Phone.Setup();
-            return new Phone(Server.Url, dataFolder ?? NewDataFolder());
+            return new Phone(Server.Url, dataFolder ?? NewDataFolder(), fromNotification);
         }
 
         /// <summary>

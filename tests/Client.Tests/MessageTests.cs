@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using AlsaRex.Helpers;
+using AlsaRex.Model;
 using AlsaRex.Pages;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -135,6 +136,22 @@ namespace Client.Tests
                 Assert.Contains("6 row: " + DateTime.Now.ToString("dd.MM.yy") + " ", screen);
                 Assert.Contains("| Van: 120 km/h", screen);
             }
+        }
+
+        [Fact]
+        public void OpenedFromANotificationTheSavedSignInShowsTheMessagesOnce()
+        {
+            var folder = AppFixture.NewDataFolder();
+            var phone = AppFixture.Start(folder);
+            phone.Run("type 3 alex");
+            phone.Run("type 4 alex123");
+            phone.Run("tap 6");
+            phone.Run("tap 5");
+
+            phone = AppFixture.Start(folder, true);
+            Assert.Contains("label \"Messages\"", phone.Run(""));
+            Assert.False(ProgramData.Database.Table<UserSettings>().First().OpenNotifications);
+            Assert.Contains("pin \"Van (A101AA77)\"", AppFixture.Start(folder).Run(""));
         }
 
         [Fact]
