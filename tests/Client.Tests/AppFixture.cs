@@ -55,13 +55,14 @@ namespace Client.Tests
         }
 
         /// <summary>
-        /// Starts the app and signs in through the sign-in page.
+        /// Starts the app and signs in through the sign-in page, saving the password or not.
         /// </summary>
-        public static Phone SignIn(string login = "alex", string password = "alex123")
+        public static Phone SignIn(string login = "alex", string password = "alex123", string dataFolder = null, bool savePassword = false)
         {
-            var phone = Start();
+            var phone = Start(dataFolder);
             phone.Run("type 3 " + login);
             phone.Run("type 4 " + password);
+            if (savePassword) phone.Run("tap 6");
             phone.Run("tap 5");
             return phone;
         }

@@ -142,13 +142,9 @@ namespace Client.Tests
         public void OpenedFromANotificationTheSavedSignInShowsTheMessagesOnce()
         {
             var folder = AppFixture.NewDataFolder();
-            var phone = AppFixture.Start(folder);
-            phone.Run("type 3 alex");
-            phone.Run("type 4 alex123");
-            phone.Run("tap 6");
-            phone.Run("tap 5");
+            AppFixture.SignIn(dataFolder: folder, savePassword: true);
 
-            phone = AppFixture.Start(folder, true);
+            var phone = AppFixture.Start(folder, true);
             Assert.Contains("label \"Messages\"", phone.Run(""));
             Assert.False(ProgramData.Database.Table<UserSettings>().First().OpenNotifications);
             Assert.Contains("pin \"Van (A101AA77)\"", AppFixture.Start(folder).Run(""));

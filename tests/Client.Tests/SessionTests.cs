@@ -19,21 +19,11 @@ namespace Client.Tests
             return AppFixture.Do(phone, phone.Run(""), verb, text, verb == "swipe" ? "down" : "");
         }
 
-        static Phone SignIn(string folder, bool save)
-        {
-            var phone = AppFixture.Start(folder);
-            phone.Run("type 3 alex");
-            phone.Run("type 4 alex123");
-            if (save) phone.Run("tap 6");
-            phone.Run("tap 5");
-            return phone;
-        }
-
         [Fact]
         public void SignInOpensTheMapAndSavedPasswordSignsInOnRestart()
         {
             var folder = AppFixture.NewDataFolder();
-            var phone = SignIn(folder, true);
+            var phone = AppFixture.SignIn(dataFolder: folder, savePassword: true);
             var screen = Tap(phone, "(cars_off)");
             Assert.IsType<PageMap>(phone.Page);
             Assert.Contains("Van (A101AA77)", screen);
@@ -118,7 +108,7 @@ namespace Client.Tests
         public void DisplaySettingsFlipAreSavedAndShownAfterRestart()
         {
             var folder = AppFixture.NewDataFolder();
-            var phone = SignIn(folder, true);
+            var phone = AppFixture.SignIn(dataFolder: folder, savePassword: true);
             var screen = Tap(phone, "(user_off)");
             Assert.Contains("checker [x] Colour the track by speed", screen);
             Tap(phone, "Colour the track");
