@@ -174,10 +174,10 @@ namespace AlsaRex.Controls
             base.TouchesEnded(points);
             _imOn.ScaleTo(1f, 65, Easing.CubicInOut);
             _imOff.ScaleTo(1f, 65, Easing.CubicInOut);
-            // Both CanExecute and Execute receive the button itself, not CommandParameter. The
-            // command runs only when CanExecute returns true.
-            if (Command != null && Command.CanExecute(this)) {
-                Command.Execute(this);
+            // Both CanExecute and Execute receive CommandParameter, or the button itself when none
+            // is set. The command runs only when CanExecute returns true.
+            if (Command != null && Command.CanExecute(CommandParameter ?? this)) {
+                Command.Execute(CommandParameter ?? this);
             }
             return true;
         }

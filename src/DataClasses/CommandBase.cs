@@ -39,10 +39,9 @@ namespace AlsaRex.DataClasses
         {
             get
             {
-                // Formats when there are no params, or when at least one param is null
-                // (FirstOrDefault of nulls yields null); if every param is non-null it returns "no
-                // params". With no params the empty list is passed as the single format argument.
-                if (Params.Count <= 0 || Params.FirstOrDefault(p => p == null) == null) return string.Format(CommandFormat, Params);
+                // Formats when there are no params or every param is set; if any param is null it
+                // returns "no params". Each param fills the placeholder of its index.
+                if (Params.Count <= 0 || Params.All(p => p != null)) return string.Format(CommandFormat, Params.ToArray());
                 return "no params";
             }
         }

@@ -116,8 +116,8 @@ namespace AlsaRex.DataClasses
                    p.EndPoint != null &&
                    this.StartPoint != null &&
                    this.EndPoint != null &&
-                   p.EndPoint.SentOn <= this.StartPoint.SentOn &&
-                   p.StartPoint.SentOn >= this.EndPoint.SentOn;
+                   p.StartPoint.SentOn <= this.EndPoint.SentOn &&
+                   p.EndPoint.SentOn >= this.StartPoint.SentOn;
         }
     }
 }

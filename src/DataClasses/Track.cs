@@ -133,13 +133,12 @@ namespace AlsaRex.DataClasses
 		/// Great-circle distance by the spherical law of cosines, returned in kilometres: degrees
 		/// times 60 gives nautical miles, times 1.1515 gives statute miles and times 1.609344 gives
 		/// km. One degree of longitude on the equator comes to about 111.2 km. When both points are
-		/// the same, rounding can push the Acos argument a little above 1, and the result is then
-		/// NaN.
+		/// the same, rounding can push the Acos argument a little above 1, so it is capped at 1.
 		/// </summary>
 		private static double LatLngDist(double lat1, double lon1, double lat2, double lon2)
 		{
 			double theta = lon1 - lon2;
-			return (double)(rad2deg(Math.Acos((Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2))) + (Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta))))) * 60 * 1.1515 * 1.609344);
+			return (double)(rad2deg(Math.Acos(Math.Min(1, (Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2))) + (Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta)))))) * 60 * 1.1515 * 1.609344);
 		}
 
 		private static double deg2rad(double deg)
@@ -288,9 +287,10 @@ namespace AlsaRex.DataClasses
                     stopping = false;
                 }
 
-                // On the last position, an open parking, or a trailing gap of more than 10
-                // minutes, is stretched to EndReport using a copy of the point.
-                if (index == positions.Count - 1)
+                // On the last position (or the first of a final run with the same time), an open
+                // parking, or a trailing gap of more than 10 minutes, is stretched to EndReport
+                // using a copy of the point.
+                if (p.SentOn == positions.Last().SentOn)
                 {
                     var p2 = (Point)p.Clone();
                     p2.SentOn = EndReport;

@@ -79,15 +79,15 @@ namespace AlsaRex.DataClasses
                                     (string.IsNullOrWhiteSpace(Imei) ? $": {UnitTitle}" : $": {UnitTitle} ({Imei})") +
                                     Environment.NewLine +
                                     AppResources.TitleShareTime +
-                                    $": {LastPos.SentOn.ToLocalTime().ToString("HH:mm:ss dd:MM:yyyy")} (GMT {TimeSpanExt.GetTimeHHmmForOffset(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now))})" +
+                                    $": {LastPos?.SentOn.ToLocalTime().ToString("HH:mm:ss dd:MM:yyyy")} (GMT {TimeSpanExt.GetTimeHHmmForOffset(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now))})" +
                                     Environment.NewLine +
                                     AppResources.TitleShareAdress +
-                                    $": {LastPos.GeoTitle}" +
+                                    $": {LastPos?.GeoTitle}" +
                                     Environment.NewLine +
                                     AppResources.TitleShareCoords +
-                                    $": {LastPos.LangLongtitude}";
+                                    $": {LastPos?.LangLongtitude}";
 
-        public string TitleCopy => $"{LastPos.LangLongtitude}";
+        public string TitleCopy => $"{LastPos?.LangLongtitude}";
 
         public string SimBalance
         {
@@ -141,7 +141,7 @@ namespace AlsaRex.DataClasses
 
                 var lastPos = Positions.First(p => p.SentOn == Positions.Max(pos => pos.SentOn));
 
-                return (lastPos.SentOn > LastPosition.SentOn) ? lastPos : LastPosition;
+                return (LastPosition == null || lastPos.SentOn > LastPosition.SentOn) ? lastPos : LastPosition;
             }
         }
 

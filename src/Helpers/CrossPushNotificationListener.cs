@@ -50,7 +50,7 @@ namespace AlsaRex.Helpers
                         // ShowMessage changes the UI, so it is sent to the main thread.
                         Device.BeginInvokeOnMainThread(() =>
                             {
-                                ProgramData.CurrentPage.ShowMessage(GlobalMessagesType.Notification, title, message);
+                                ProgramData.CurrentPage.ShowMessage(GlobalMessagesType.Notification, val.aps.alert.title, val.aps.alert.body);
                             });
                     }
                 }

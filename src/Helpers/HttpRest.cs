@@ -166,11 +166,11 @@ namespace AlsaRex.Helpers
 
                     Task.Run(async () =>
                     {
-                        foreach (Unit u in ProgramData.Units)
+                        foreach (Unit u in ProgramData.Units.ToList())
                         {
                             var title = u.UnitTitle;
                         }
-                        foreach (Unit u in ProgramData.Units.Where(unit => unit.LastPos != null && unit.LastPos.Geocode == null))
+                        foreach (Unit u in ProgramData.Units.Where(unit => unit.LastPos != null && unit.LastPos.Geocode == null).ToList())
                         {
                             try
                             {
@@ -436,7 +436,7 @@ namespace AlsaRex.Helpers
                     }
                 }
                 DependencyService.Get<ISqLite>().HideToast();
-                return true;
+                return pushMessages.Status == "OK";
             }
             catch
             {
@@ -458,16 +458,16 @@ namespace AlsaRex.Helpers
                 var json = await result.Content.ReadAsStringAsync();
                 if (json == null) return false;
                 var nots = JsonConvert.DeserializeObject<NotificationsResult>(json);
-                ProgramData.Notifications.Clear();
                 if (nots.Status == "OK")
                 {
+                    ProgramData.Notifications.Clear();
                     foreach (var t in nots.Result)
                     {
                         ProgramData.Notifications.Add(t);
                     }
                 }
                 DependencyService.Get<ISqLite>().HideToast();
-                return true;
+                return nots.Status == "OK";
             }
             catch
             {

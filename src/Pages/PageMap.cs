@@ -65,12 +65,11 @@ namespace AlsaRex.Pages
             _vMessages = new ViewNewsAndMessages();
             vUnit = new ViewUnit();
 
-            // Swiping any panel down selects the map button. Nothing else happens here, so that
-            // swipe does not call UpdateViews.
-            _vUnits.Swiped +=d =>{if (d == SwipeDirections.Down) bMap.IsSelected = true;};
-            _vUser.Swiped +=d =>{if (d == SwipeDirections.Down) bMap.IsSelected = true;};
-            _vMessages.Swiped +=d =>{if (d == SwipeDirections.Down) bMap.IsSelected = true;};
-            vUnit.Swiped += d =>{if (d == SwipeDirections.Down) bMap.IsSelected = true;};
+            // Swiping any panel down closes it and returns to the map.
+            _vUnits.Swiped +=d =>{if (d == SwipeDirections.Down) UpdateViews(Views.Map);};
+            _vUser.Swiped +=d =>{if (d == SwipeDirections.Down) UpdateViews(Views.Map);};
+            _vMessages.Swiped +=d =>{if (d == SwipeDirections.Down) UpdateViews(Views.Map);};
+            vUnit.Swiped += d =>{if (d == SwipeDirections.Down) UpdateViews(Views.Map);};
 
             _buttons = new List<ViewCircleButton>();
 

@@ -485,7 +485,7 @@ namespace AlsaRex.Views
                 // to the unit.
                 if (u != null && u.Capabilities != null)
                 {
-                    if (!string.IsNullOrWhiteSpace(u.Model) && !string.IsNullOrWhiteSpace(u.Model))
+                    if (!string.IsNullOrWhiteSpace(u.Brand) && !string.IsNullOrWhiteSpace(u.Model))
                         slCapabilities.Children.Add(GetSLCap("BrandModel", AppResources.TitleBrandModel));
                     if (!string.IsNullOrWhiteSpace(u.PhoneSim))
                         slCapabilities.Children.Add(GetSLCap("PhoneSim", "SIM"));
@@ -542,10 +542,9 @@ namespace AlsaRex.Views
                             slCapabilities.Children.Add(GetSLCap("LastPos.MilageTitle", AppResources.Caps20));
                     }
                     // The engine-hours row appears if FuelLeft3 is true, or if
-                    // LastPos.EngineHourIO is set, even when that capability is missing. This
-                    // reads u.LastPos directly.
+                    // LastPos.EngineHourIO is set, even when that capability is missing.
                     if ((u.Capabilities.FuelLeft3.HasValue && u.Capabilities.FuelLeft3.Value)
-                        || u.LastPos.EngineHourIO)
+                        || u.LastPos?.EngineHourIO == true)
                             slCapabilities.Children.Add(GetSLCap("LastPos.EngineHourTitle", AppResources.Caps22));
                     if (u.Capabilities.FuelLeft.HasValue)
                     {

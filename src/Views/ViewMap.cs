@@ -479,7 +479,7 @@ namespace AlsaRex.Views
 					foreach (Pin pin in _googleMap.Pins.Where(pin => pin != unitPin).ToList())
 						_googleMap.Pins.Remove(pin);
 
-			if (Mode != MapModes.MultiUnits)
+			if (Mode == MapModes.SingleUnit)
 				DrawPositions(unit.Positions);
 
 			// The current zoom radius is kept when the camera recentres. The 2 km radius is used
@@ -529,12 +529,6 @@ namespace AlsaRex.Views
 		
 		private async void GetData(bool firstStep = false)
 		{
-			// GetData is async void and is called from the constructor, from UpdateMap and from
-			// the periodic refresh, so this flag stops a second run from starting while the first
-			// is still awaiting the server.
-			if (_inAction)
-				return;
-			_inAction = true;
 			// In the multi-unit view no paths are drawn, so old lines are cleared on every
 			// refresh.
 			if (Mode == MapModes.MultiUnits)
@@ -546,6 +540,13 @@ namespace AlsaRex.Views
 				_googleMap.MoveToRegion(MapSpan.FromPositions(
 					ProgramData.Units.Where(u => u.LastPos != null).Select(un => new Position(un.LastPos.Latitude, un.LastPos.Longitude))), true);
 			}
+			// GetData is async void and is called from the constructor, from UpdateMap and from
+			// the periodic refresh, so this flag stops a second run from starting while the first
+			// is still awaiting the server. The first-step drawing above awaits nothing, so it
+			// runs either way.
+			if (_inAction)
+				return;
+			_inAction = true;
 
 			foreach (var un in ProgramData.Units)
 			{
@@ -604,7 +605,10 @@ namespace AlsaRex.Views
 				{
 					var res = await HttpRest.GetHistory(uID, start, end);
 					if (res == null)
+					{
+						ProgramData.PMap.StopLoading();
 						return;
+					}
 					if (res.Count == 0)
 					{
 						await ProgramData.PMap.DisplayAlert(AppResources.TitleHistory, AppResources.HistoryNoData, "OK");

@@ -67,10 +67,9 @@ namespace AlsaRex.Views
             }
             catch
             {
-                // ignored
+                _page.StopLoading();
+                return false;
             }
-            // Always true, including after a swallowed exception, so callers cannot tell failure
-            // from success.
             return true;
         }
     }

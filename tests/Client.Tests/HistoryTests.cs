@@ -61,6 +61,11 @@ namespace Client.Tests
             Assert.Contains("pin \"Speeding ", screen);
             Assert.Contains("label \"> 90\"", screen);
             Assert.Matches(@"lines \d{3,}, ", screen);
+            // Tracking off and on again, once the unit has a live path, recentres and keeps the track.
+            for (var i = 0; i < 12 && ProgramData.SelectedUnit.Positions.Count < 2; i++)
+                screen = phone.Run("wait 5");
+            screen = Do(phone, Do(phone, screen, "tap", "button (track_on)"), "tap", "button (track_off)");
+            Assert.Matches(@"lines \d{3,}, ", screen);
 
             screen = Do(phone, screen, "tap", "button (car_off)");
             Assert.StartsWith("3 (", Figure(screen, "Parkings (total time)"));
@@ -100,6 +105,8 @@ namespace Client.Tests
             Assert.Contains("alert: History\n  The period cannot be longer than 7 days", Do(phone, screen, "tap", "button \"Load\""));
             screen = Do(phone, screen, "date", "date ", DateTime.Now.AddDays(-7).ToString("yyyy-MM-dd"), 1);
             Assert.Contains("alert: History\n  No data for the selected period", Do(phone, screen, "tap", "button \"Load\""));
+            ProgramData.ServerName = "http://127.0.0.1:9/";   // the server is out of reach: the loading stops
+            Assert.DoesNotContain("loading...", Do(phone, screen, "tap", "button \"Load\""));
 
             (phone, screen) = HistoryTab("demo", "demo");
             Assert.Contains("alert: History\n  Not available in demo mode", Do(phone, screen, "tap", "button \"Load\""));
@@ -149,6 +156,11 @@ namespace Client.Tests
             Assert.Equal(new[] { (0d, 15d), (17d, 13d), (31d, 3d), (38d, 15d), (54d, 66d) }, Minutes(track.Parkings));
             Assert.Equal(TimeSpan.FromMinutes(112), track.ParkingsTime);
             Assert.Equal("5 (1:52)", track.ParkingCount);
+            var moved = new Period(track.Points[1], track.Points[3]);   // 16..18
+            Assert.True(moved.IsIntersectsWith(track.Parkings[1]));
+            Assert.False(moved.IsIntersectsWith(track.Parkings[0]));
+            // The last position repeats the time of the one before it: the parking still reaches the end.
+            Assert.Equal(new[] { (5d, 55d) }, Minutes(Calculate(new[] { P(0, 40, true), P(5, 0, false), P(5, 0, false) }, 60).Parkings));
         }
 
         [Fact]
@@ -208,6 +220,7 @@ namespace Client.Tests
                 Assert.Equal("0:31", track.Traveled);
                 Assert.Equal("11:00 05:01:26", track.TrackStart);
                 Assert.Equal("11:40 05:01:26", track.TrackEnd);
+                Assert.Equal(0, Calculate(new[] { P(0, 50, true, 55.57), P(1, 50, true, 55.57) }, 1).LengthGPS);
             }
             finally
             {

@@ -97,6 +97,8 @@ namespace Client.Tests
             phone.Run("tap 5");
             Assert.IsType<PageMap>(phone.Page);
             Assert.Contains("row: status #000000 | Car " + login + " | No position yet", phone.Run("tap 7"));
+            screen = AppFixture.Do(phone, phone.Run(""), "tap", "button (car_off)");
+            Assert.Contains("share: Device: Car " + login, AppFixture.Do(phone, screen, "tap", "image share"));
         }
 
         [Fact]

@@ -29,6 +29,7 @@ namespace Client.Tests
             Assert.Equal(UnitStatus.Orange, UnitAt(1, 0, false, true).GetStatus());
             Assert.Equal(UnitStatus.Blue, UnitAt(1, 0, false, false).GetStatus());
             Assert.Equal(UnitStatus.Blue, UnitAt(1, 0, true, true).GetStatus());
+            Assert.Equal(UnitStatus.Green, new Unit { Positions = new List<Position> { new Position { SentOn = DateTime.UtcNow, Speed = 5 } } }.GetStatus());
         }
 
         [Fact]

@@ -81,7 +81,9 @@ namespace Client.Tests
             screen = Tap(phone, "(user_off)");
             Assert.Contains("button \"Sign out\"", screen);
             screen = Tap(phone, "\"Sign out\"", "swipe");
-            Assert.Contains("button (map_on)", screen);
+            Assert.Contains("button (map_on close_on)", screen);
+            Assert.Contains("button (user_off)", screen);
+            Assert.DoesNotContain("Sign out", screen);
             Assert.IsType<PageMap>(phone.Page);
         }
 
