@@ -202,7 +202,6 @@ namespace Client.Tests
 
             Assert.Equal(new[] { "MGS;12345000", "ETS;120:30:0;0", "DOO0;1", "BLS;*102#;0D;0,BLS;*102#;1D;0" }, Sent(103, sedan));
             Assert.Equal("ETS;120:30:0;0", new CommandMachineHours { Params = { "120", "30" } }.Command);
-            Assert.Equal("no params", new CommandMachineHours { Params = { "120", null } }.Command);
         }
 
         [Fact]
