@@ -24,7 +24,7 @@ namespace AlsaRex.Controls
 		public static BindableProperty CommandProperty;
 		public static BindableProperty CommandParameterProperty;
 
-		public CheckerAwesome(Color color, string text, string awesomeChar, bool isChecked = false, string forLink = null, string someLink = null  )
+		public CheckerAwesome(Color color, string text, string awesomeChar, bool isChecked = false, string linkText = null, string link = null  )
 		{
 			HeightRequest = Design.DH;			
 
@@ -50,7 +50,7 @@ namespace AlsaRex.Controls
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))+2
 			};
 
-			var fac2 = new FontAwesomeLabel
+			var whiteSquare = new FontAwesomeLabel
 			{
 				TextColor = Design.White,
 				Text = FontAwesomeLabel.FASquare,
@@ -60,7 +60,7 @@ namespace AlsaRex.Controls
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
 			};
 			
-			var fac3 = new FontAwesomeLabel
+			var borderSquare = new FontAwesomeLabel
 			{
 				TextColor = Design.ButtonBorder,
 				Text = FontAwesomeLabel.FASquare,
@@ -71,33 +71,33 @@ namespace AlsaRex.Controls
 
 			};
 			
-			// The Grid stacks its children in order: fac3 in ButtonBorder, 2 units larger, then
-			// the white fac2 square over it, which leaves a border. The dot is drawn on top.
+			// The Grid stacks its children in order: borderSquare in ButtonBorder, 2 units larger, then
+			// the whiteSquare over it, which leaves a border. The dot is drawn on top.
 			StackLayout Buttons = new StackLayout {
 				Orientation = StackOrientation.Horizontal,
 				Spacing = Design.DP,
 				HorizontalOptions = LayoutOptions.Center,
 				Children = {
 					new Grid{ 
-						Children ={ fac3, fac2, _awesomeChar }
+						Children ={ borderSquare, whiteSquare, _awesomeChar }
 					},
 					_label
 				}
 			};
 
-			// The link label is added only when forLink is given. Each tap builds a Uri from
-			// someLink and opens it.
-			if(forLink != null)
+			// The link label is added only when linkText is given. Each tap builds a Uri from
+			// link and opens it.
+			if(linkText != null)
 			{
 				var forLabel = new ExtendedLabel
 				{
-					Text = forLink,
+					Text = linkText,
 					TextColor = color,
 					HorizontalTextAlignment = TextAlignment.Center,
 					VerticalTextAlignment = TextAlignment.Center,
 					IsUnderlined = true
 				};
-				forLabel.GestureRecognizers.Add(new TapGestureRecognizer{ Command = new Command(() => { Device.OpenUri(new Uri(someLink)); }) });
+				forLabel.GestureRecognizers.Add(new TapGestureRecognizer{ Command = new Command(() => { Device.OpenUri(new Uri(link)); }) });
 				Buttons.Children.Add(forLabel);
 			}
 

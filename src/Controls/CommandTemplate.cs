@@ -68,7 +68,7 @@ namespace AlsaRex.Controls
       // Send button width is four row heights; inputs in the same row take the width that remains.
       int sSendWidth = Design.DH * 4;
 
-      switch (command.CommaType)
+      switch (command.CommandType)
       {
         case CommandTypes.Standart:
 
@@ -271,9 +271,9 @@ namespace AlsaRex.Controls
 
         case CommandTypes.LockUnlockEngine:
 
-          // send 1
-          var lock1 = new ExtendedButton(TextAlignment.Center) {Text = AppResources.TitleCommandLockEngineLock};
-          lock1.Clicked += async (s, e) =>
+          // send lock
+          var bLock = new ExtendedButton(TextAlignment.Center) {Text = AppResources.TitleCommandLockEngineLock};
+          bLock.Clicked += async (s, e) =>
                            {
                              if (ProgramData.CurrUser.IsDemo)
                              {
@@ -293,9 +293,9 @@ namespace AlsaRex.Controls
                            };
 
 
-          // send 2
-          var unlock2 = new ExtendedButton(TextAlignment.Center) {Text = AppResources.TitleCommandLockEngineUnlock};
-          unlock2.Clicked += async (s, e) =>
+          // send unlock
+          var bUnlock = new ExtendedButton(TextAlignment.Center) {Text = AppResources.TitleCommandLockEngineUnlock};
+          bUnlock.Clicked += async (s, e) =>
                              {
                                if (ProgramData.CurrUser.IsDemo)
                                {
@@ -312,16 +312,16 @@ namespace AlsaRex.Controls
                                  res ? AppResources.TitleCommandSended : AppResources.TitleCommandSendFaild, "OK");
                              };
 
-          // command lock1
-          rlExpandable.Children.Add(lock1,
+          // command lock
+          rlExpandable.Children.Add(bLock,
             () => Design.DP*2,
             () => Design.DP,
             () => rlExpandable.Width/2 - 2*Design.DP,
             () => rlExpandable.Height - Design.DP*2);
 
 
-          // command lock2
-          rlExpandable.Children.Add(unlock2,
+          // command unlock
+          rlExpandable.Children.Add(bUnlock,
             () => rlExpandable.Width/2 + Design.DP,
             () => Design.DP,
             () => rlExpandable.Width/2 - 2*Design.DP,

@@ -25,7 +25,7 @@ namespace AlsaRex.Controls
 			SetZoomInOut?.Invoke(zoomIn);
 		}
 
-		public delegate void OnLocationSet(bool zoomIn);
+		public delegate void OnLocationSet(bool enable);
 		public event OnLocationSet SetLocation;
 
 		/// <summary>

@@ -139,8 +139,8 @@ namespace AlsaRex.Controls
                 );
 
             // Sits below the title and the search strip, each DH tall plus padding. The height
-            // also subtracts PageMap.RlW so the list stops short of the bottom.
-            Children.Add(lUnits, Constraint.RelativeToParent(p => 0), Constraint.RelativeToParent(p => Design.DH * 2 + Design.DP * 2), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH*2 - PageMap.RlW - 2*Design.DP));
+            // also subtracts PageMap.ButtonBarHeight so the list stops short of the bottom.
+            Children.Add(lUnits, Constraint.RelativeToParent(p => 0), Constraint.RelativeToParent(p => Design.DH * 2 + Design.DP * 2), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH*2 - PageMap.ButtonBarHeight - 2*Design.DP));
             
             
         }

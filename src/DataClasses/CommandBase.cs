@@ -24,7 +24,7 @@ namespace AlsaRex.DataClasses
         /// </summary>
         public List<string> ParamsNames { get; set; }
         public List<Keyboard> ParamsKeyboards { get; set; }
-        public CommandTypes CommaType { get; set; }
+        public CommandTypes CommandType { get; set; }
 
         public CommandBase()
         {
@@ -32,7 +32,7 @@ namespace AlsaRex.DataClasses
             Params = new List<string>();
             ParamsNames = new List<string>();
             ParamsKeyboards = new List<Keyboard>();
-            CommaType = CommandTypes.Standart;
+            CommandType = CommandTypes.Standart;
         }
 
         public string Command
@@ -132,7 +132,7 @@ namespace AlsaRex.DataClasses
             // No ParamsNames are added, yet the format has a placeholder, so the value is supplied
             // through the LockUnlockEngine handling.
             CommandFormat = "DOO0;{0}";
-            CommaType = CommandTypes.LockUnlockEngine;
+            CommandType = CommandTypes.LockUnlockEngine;
         }
     }
 
@@ -145,7 +145,7 @@ namespace AlsaRex.DataClasses
             // ParamsKeyboards stays empty here, so the field has no keyboard entry at index 0.
             CommandFormat = "DMD;{0}";
             ParamsNames.Add(Resx.AppResources.TitleCommandBlockWorkModeParam);
-            CommaType = CommandTypes.BlockWorkMode;
+            CommandType = CommandTypes.BlockWorkMode;
         }
     }
 
@@ -158,7 +158,7 @@ namespace AlsaRex.DataClasses
             CommandFormat = "MOD;{0};{1}";
             ParamsNames.Add(Resx.AppResources.TitleCommandBlockDataModeP1);
             ParamsNames.Add(Resx.AppResources.TitleCommandBlockDataModeP2);
-            CommaType = CommandTypes.BlockDataMode;
+            CommandType = CommandTypes.BlockDataMode;
         }
     }
 
@@ -171,7 +171,7 @@ namespace AlsaRex.DataClasses
             CommandFormat = "SMS;{0};{1}";
             ParamsNames.Add(Resx.AppResources.TitleCommandSmsFormatP1);
             ParamsNames.Add(Resx.AppResources.TitleCommandSmsFormatP2);
-            CommaType = CommandTypes.SmsFormat;
+            CommandType = CommandTypes.SmsFormat;
         }
     }
 
@@ -183,7 +183,7 @@ namespace AlsaRex.DataClasses
             DisplayName = Resx.AppResources.TitleCommandBlockWorkTime;
             CommandFormat = "HTM;{0}";
             ParamsNames.Add(Resx.AppResources.TitleCommandBlockWorkTimeP);
-            CommaType = CommandTypes.BlockWorkTime;
+            CommandType = CommandTypes.BlockWorkTime;
         }
     }
 
@@ -196,7 +196,7 @@ namespace AlsaRex.DataClasses
             CommandFormat = "MOT;{0}";
             ParamsNames.Add(Resx.AppResources.TitleCommandBlockMoveP1);
             ParamsNames.Add(Resx.AppResources.TitleCommandBlockMoveP2);
-            CommaType = CommandTypes.MotionSensor;
+            CommandType = CommandTypes.MotionSensor;
         }
     }
 
@@ -208,7 +208,7 @@ namespace AlsaRex.DataClasses
             DisplayName = Resx.AppResources.TitleCommandBlockMoveIntervar;
             CommandFormat = "MTP;{0}";
             ParamsNames.Add(Resx.AppResources.TitleCommandBlockMoveIntervarP);
-            CommaType = CommandTypes.MotionSensorInterval;
+            CommandType = CommandTypes.MotionSensorInterval;
         }
     }
 
@@ -220,7 +220,7 @@ namespace AlsaRex.DataClasses
             DisplayName = Resx.AppResources.TitleCommandUssdSet;
             CommandFormat = "BLC;{0}";
             ParamsNames.Add(Resx.AppResources.TitleCommandUssdSetP);
-            CommaType = CommandTypes.SetUSSD;
+            CommandType = CommandTypes.SetUSSD;
         }
     }
 
@@ -232,7 +232,7 @@ namespace AlsaRex.DataClasses
             DisplayName = Resx.AppResources.TitleCommandBalance;
             CommandFormat = "BAL;{0}";
             ParamsNames.Add(Resx.AppResources.TitleCommandBalanceP);
-            CommaType = CommandTypes.SetMinBalance;
+            CommandType = CommandTypes.SetMinBalance;
         }
     }
 
@@ -247,7 +247,7 @@ namespace AlsaRex.DataClasses
             ParamsNames.Add(Resx.AppResources.TitleCommandSnuperP2);
             // Third name is blank while the format only uses {0} and {1}.
             ParamsNames.Add("");
-            CommaType = CommandTypes.Snuper;
+            CommandType = CommandTypes.Snuper;
         }
     }
 
@@ -259,7 +259,7 @@ namespace AlsaRex.DataClasses
             DisplayName = Resx.AppResources.TitleCommandSOS;
             CommandFormat = "SOS;{0}";
             ParamsNames.Add(Resx.AppResources.TitleCommandSOSP);
-            CommaType = CommandTypes.SOS;
+            CommandType = CommandTypes.SOS;
         }
     }
 
@@ -271,7 +271,7 @@ namespace AlsaRex.DataClasses
             DisplayName = Resx.AppResources.TitleCommandOdometr;
             CommandFormat = "MGS;{0}";
             ParamsNames.Add(Resx.AppResources.TitleKm);
-            CommaType = CommandTypes.Odometr;
+            CommandType = CommandTypes.Odometr;
         }
     }
 
@@ -286,7 +286,7 @@ namespace AlsaRex.DataClasses
             CommandFormat = "ETS;{0}:{1}:0;0";
             ParamsNames.Add(Resx.AppResources.TitleCommandMachineHoursP1);
             ParamsNames.Add(Resx.AppResources.TitleCommandMachineHoursP2);
-            CommaType = CommandTypes.MachineHours;
+            CommandType = CommandTypes.MachineHours;
         }
     }
 }

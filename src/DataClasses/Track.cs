@@ -354,9 +354,9 @@ namespace AlsaRex.DataClasses
 
             foreach (var idling in Idling)
             {
-                var star = (Point)idling.StartPoint.Clone();
-                star.ReportEvent = ReportEvent.Idling;
-                Events.Add(star);
+                var start = (Point)idling.StartPoint.Clone();
+                start.ReportEvent = ReportEvent.Idling;
+                Events.Add(start);
                 var end = (Point)idling.EndPoint.Clone();
                 end.ReportEvent = ReportEvent.StartMoving;
                 Events.Add(end);

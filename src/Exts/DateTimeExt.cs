@@ -6,9 +6,9 @@ namespace AlsaRex.Exts
     public static class DateTimeExt
     {
         /// <summary>
-        /// Despite the name, returns milliseconds, not ticks; negative when time is before start.
+        /// Negative when time is before start.
         /// </summary>
-        public static double TicksFrom(this DateTime time, DateTime start)
+        public static double MillisecondsFrom(this DateTime time, DateTime start)
         {
             return (time - start).TotalMilliseconds;
         }
@@ -16,7 +16,7 @@ namespace AlsaRex.Exts
         /// <summary>
         /// Milliseconds since the Unix epoch; no Kind conversion is applied.
         /// </summary>
-        public static double TicksFromStart(this DateTime time)
+        public static double MillisecondsFromStart(this DateTime time)
         {
             return (time - ProgramData.StartDate).TotalMilliseconds;
         }

@@ -259,15 +259,15 @@ namespace AlsaRex.Helpers
                             ? 20
                             : ProgramData.CurrUser.Settings.TailSize) : 20);
 
-                    var ll = u.Positions;
-                    ll.AddRange(obj.Result);
-                    var f =
-                        ll.GroupBy(p => p.SentOn)
+                    var positions = u.Positions;
+                    positions.AddRange(obj.Result);
+                    var newestFirst =
+                        positions.GroupBy(p => p.SentOn)
                             .Select(gr => gr.First())
                             .OrderByDescending(p => p.SentOn);
-                    ll = f.Take(Math.Min(count, f.Count())).ToList();
+                    positions = newestFirst.Take(Math.Min(count, newestFirst.Count())).ToList();
 
-                    u.Positions = ll;
+                    u.Positions = positions;
 
                     foreach (Position p in u.Positions.Where(pos => pos.Geocode == null))
                     {

@@ -20,7 +20,7 @@ namespace AlsaRex.Pages
             var infos = (from info in ProgramData.UnitsInfo where info.ShowInRegistrationList select info).ToArray();
             foreach (var info in infos) pModels.Items.Add(info.Title);
 
-            var enDeviceEmei = new ExtendedEntry { Placeholder = AppResources.RegDeviceImei, Keyboard = Keyboard.Email };
+            var enDeviceImei = new ExtendedEntry { Placeholder = AppResources.RegDeviceImei, Keyboard = Keyboard.Email };
             var enDeviceName = new ExtendedEntry { Placeholder = AppResources.RegDeviceName, Keyboard = Keyboard.Text };
             // Rejects an edit that would exceed 255 characters by restoring the previous text, so
             // the name never grows past that length.
@@ -31,23 +31,23 @@ namespace AlsaRex.Pages
             enPhoneNum.TextChanged += (s, e) => { if (e.NewTextValue.Length > 15)
                 (s as ExtendedEntry).Text = e.OldTextValue; };
 
-            var botBack = new ExtendedButton(TextAlignment.Center) {Text = AppResources.Back};
-            botBack.Clicked += GoBack;
-            var botReg = new ExtendedButton(TextAlignment.Center) {Text = AppResources.AddTitle};
+            var btnBack = new ExtendedButton(TextAlignment.Center) {Text = AppResources.Back};
+            btnBack.Clicked += GoBack;
+            var btnReg = new ExtendedButton(TextAlignment.Center) {Text = AppResources.AddTitle};
 
-            var imBarCode = new ExtendedButton(TextAlignment.Center) { Text = "sc" };
-            imBarCode.Clicked += async (s, e) =>
+            var btnBarCode = new ExtendedButton(TextAlignment.Center) { Text = "sc" };
+            btnBarCode.Clicked += async (s, e) =>
             {
                 // TopText and BottomText are set empty so the scanner shows no overlay text; only
                 // a successful read replaces the serial field.
                 var result = await BarCodes.Instance.Read(new BarCodeReadConfiguration { TryHarder = true, PureBarcode = true, TopText = "", BottomText = "" });
                 if (result.Success)
-                    enDeviceEmei.Text = result.Code;
+                    enDeviceImei.Text = result.Code;
             };
 
             var inAction = false;
 
-            botReg.Clicked += async (s, e) =>
+            btnReg.Clicked += async (s, e) =>
             {
                 // Guards against a second tap starting a parallel check and registration while
                 // awaits are pending; every early exit must reset the flag, while the success path
@@ -58,7 +58,7 @@ namespace AlsaRex.Pages
                 StartLoading();
                 // The loading indicator is started before validation, so each failure branch has
                 // to stop it before showing its alert.
-                if (string.IsNullOrWhiteSpace(enDeviceEmei.Text) || string.IsNullOrWhiteSpace(enDeviceName.Text) || string.IsNullOrWhiteSpace(enPhoneNum.Text) || pModels.SelectedIndex == -1)
+                if (string.IsNullOrWhiteSpace(enDeviceImei.Text) || string.IsNullOrWhiteSpace(enDeviceName.Text) || string.IsNullOrWhiteSpace(enPhoneNum.Text) || pModels.SelectedIndex == -1)
                 {
                     StopLoading();
                     await DisplayAlert(AppResources.NewBlockTitle, AppResources.RegNotAllData, "OK");
@@ -79,7 +79,7 @@ namespace AlsaRex.Pages
                 // either filter or ordering alone would pick the wrong model.
                 var model = ProgramData.UnitsInfo.Where(info => info.ShowInRegistrationList).ToArray()[pModels.SelectedIndex];
 
-                var resCheck = await HttpRest.CheckBlock(enDeviceEmei.Text, model.Type);
+                var resCheck = await HttpRest.CheckBlock(enDeviceImei.Text, model.Type);
                 // Any non-empty reply from the check is treated as an error message and shown to
                 // the user as is; only an empty string lets registration go ahead.
                 if (resCheck != string.Empty)
@@ -90,7 +90,7 @@ namespace AlsaRex.Pages
                     return;
                 }
 
-                var res = await HttpRest.AddBlock(model.Type, enDeviceEmei.Text, enDeviceName.Text, enPhoneNum.Text);
+                var res = await HttpRest.AddBlock(model.Type, enDeviceImei.Text, enDeviceName.Text, enPhoneNum.Text);
 
                 if (!res)
                 {
@@ -124,20 +124,20 @@ namespace AlsaRex.Pages
 
             // Narrowed by one DH plus one DP so the square scan button fits at its right inside
             // the picker's width.
-            Rl.Children.Add(enDeviceEmei,
+            Rl.Children.Add(enDeviceImei,
                 Constraint.RelativeToView(pModels, (p, v) => v.X),
                 Constraint.RelativeToView(pModels, (p, v) => v.Y + v.Height + (Design.DH / 4)),
                 Constraint.RelativeToView(pModels, (p, v) => v.Width - Design.DP - Design.DH),
                 Constraint.RelativeToParent(p => Design.DH));
-            Rl.Children.Add(imBarCode,
-                Constraint.RelativeToView(enDeviceEmei, (p, v) => v.X + v.Width + Design.DP),
-                Constraint.RelativeToView(enDeviceEmei, (p, v) => v.Y),
+            Rl.Children.Add(btnBarCode,
+                Constraint.RelativeToView(enDeviceImei, (p, v) => v.X + v.Width + Design.DP),
+                Constraint.RelativeToView(enDeviceImei, (p, v) => v.Y),
                 Constraint.RelativeToParent(p => Design.DH),
                 Constraint.RelativeToParent(p => Design.DH));
 
             Rl.Children.Add(enDeviceName,
                 Constraint.RelativeToView(pModels, (p, v) => v.X),
-                Constraint.RelativeToView(enDeviceEmei, (p, v) => v.Y + v.Height + Design.DH / 4),
+                Constraint.RelativeToView(enDeviceImei, (p, v) => v.Y + v.Height + Design.DH / 4),
                 Constraint.RelativeToView(pModels, (p, v) => v.Width),
                 Constraint.RelativeToParent(p => Design.DH));
 
@@ -146,15 +146,15 @@ namespace AlsaRex.Pages
                 Constraint.RelativeToView(enDeviceName, (p, v) => v.Y + v.Height + Design.DH / 4),
                 Constraint.RelativeToView(pModels, (p, v) => v.Width),
                 Constraint.RelativeToParent(p => Design.DH));
-            Rl.Children.Add(botReg,
+            Rl.Children.Add(btnReg,
                 Constraint.RelativeToView(pModels, (p, v) => v.X),
                 Constraint.RelativeToView(enPhoneNum, (p, v) => v.Y + v.Height + Design.DH / 4),
                 Constraint.RelativeToView(pModels, (p, v) => v.Width),
                 Constraint.RelativeToParent(p => Design.DH));
-            Rl.Children.Add(botBack,
-                Constraint.RelativeToView(botReg, (p, v) => v.X),
-                Constraint.RelativeToView(botReg, (p, v) => v.Y + v.Height * 2 + 2 * Design.DH / 4),
-                Constraint.RelativeToView(botReg, (p, v) => v.Width),
+            Rl.Children.Add(btnBack,
+                Constraint.RelativeToView(btnReg, (p, v) => v.X),
+                Constraint.RelativeToView(btnReg, (p, v) => v.Y + v.Height * 2 + 2 * Design.DH / 4),
+                Constraint.RelativeToView(btnReg, (p, v) => v.Width),
                 Constraint.RelativeToParent(p => Design.DH));
         }
 

@@ -39,7 +39,7 @@ namespace AlsaRex.Pages
         /// <summary>
         /// Height of the bottom button bar. The buttons are laid out inside this strip.
         /// </summary>
-        public static double RlW = Design.DH * 1.5;
+        public static double ButtonBarHeight = Design.DH * 1.5;
 
         /// <summary>
         /// Fraction of page height an open panel covers, measured from the bottom. At 1 an open
@@ -157,9 +157,9 @@ namespace AlsaRex.Pages
             // Added last so the button bar draws above the map and every panel.
             Rl.Children.Add(buttonsLayout,
                             Constraint.RelativeToParent(p => 0),
-                            Constraint.RelativeToParent(p => p.Height - RlW),
+                            Constraint.RelativeToParent(p => p.Height - ButtonBarHeight),
                             Constraint.RelativeToParent(p => p.Width),
-                            Constraint.RelativeToParent(p => RlW));
+                            Constraint.RelativeToParent(p => ButtonBarHeight));
 
             MessagingCenter.Subscribe<ViewHistory>(this, "ClearHistory", v => vMap.UpdateMap(MapModes.SingleUnit), null);
 

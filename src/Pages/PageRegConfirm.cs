@@ -12,7 +12,7 @@ namespace AlsaRex.Pages
 	public class PageRegConfirm : PageRoot
 	{
 		ExtendedEntry enEmail;
-		ExtendedEntry enDeviceEmei;
+		ExtendedEntry enDeviceImei;
 		ExtendedPicker pModels;
 		ExtendedEntry enDeviceName;
 		ExtendedEntry enPhoneNum;
@@ -31,9 +31,9 @@ namespace AlsaRex.Pages
 					(s as ExtendedEntry).Text = e.OldTextValue;
 			};
 
-			enDeviceEmei = new ExtendedEntry { Placeholder = AppResources.RegDeviceImei };
-			enDeviceEmei.Keyboard = Keyboard.Email;
-			enDeviceEmei.TextChanged += (s, e) =>
+			enDeviceImei = new ExtendedEntry { Placeholder = AppResources.RegDeviceImei };
+			enDeviceImei.Keyboard = Keyboard.Email;
+			enDeviceImei.TextChanged += (s, e) =>
 			{
 				if (e.NewTextValue.Length > 255)
 					(s as ExtendedEntry).Text = e.OldTextValue;
@@ -82,7 +82,7 @@ namespace AlsaRex.Pages
 				// read overwrites it.
 				var result = await Acr.BarCodes.BarCodes.Instance.Read(new Acr.BarCodes.BarCodeReadConfiguration { TopText = "", BottomText = "" }, default(CancellationToken));
 				if (result.Success)
-					enDeviceEmei.Text = result.Code;
+					enDeviceImei.Text = result.Code;
 			};
 
 			inAction = false;
@@ -98,7 +98,7 @@ namespace AlsaRex.Pages
 				// Validation runs after StartLoading, so each failing branch calls StopLoading
 				// before showing its alert.
 				if (string.IsNullOrWhiteSpace(enEmail.Text) ||
-					string.IsNullOrWhiteSpace(enDeviceEmei.Text) ||
+					string.IsNullOrWhiteSpace(enDeviceImei.Text) ||
 					string.IsNullOrWhiteSpace(enDeviceName.Text) ||
 					string.IsNullOrWhiteSpace(enPhoneNum.Text) ||
 					pModels.SelectedIndex == (-1))
@@ -132,7 +132,7 @@ namespace AlsaRex.Pages
 
 				// An empty string from CheckBlock means the device may be registered; any other
 				// text is shown to the user as the reason.
-				var resCheckBlock = await HttpRest.CheckBlock(enDeviceEmei.Text, unitInfo.Type);
+				var resCheckBlock = await HttpRest.CheckBlock(enDeviceImei.Text, unitInfo.Type);
 				if (resCheckBlock != string.Empty)
 				{
 					StopLoading();
@@ -141,7 +141,7 @@ namespace AlsaRex.Pages
 					return;
 				}
 
-				var res = await HttpRest.Registration(login, enEmail.Text, password, unitInfo.Type, enDeviceEmei.Text, enDeviceName.Text, enPhoneNum.Text);
+				var res = await HttpRest.Registration(login, enEmail.Text, password, unitInfo.Type, enDeviceImei.Text, enDeviceName.Text, enPhoneNum.Text);
 
 				if (!res.Status)
 				{
@@ -192,7 +192,7 @@ namespace AlsaRex.Pages
 				);
 
 			Rl.Children.Add(
-				enDeviceEmei,
+				enDeviceImei,
 				Constraint.RelativeToView(pModels, (p, v) => (v.X)),
 				Constraint.RelativeToView(pModels, (p, v) => (v.Y + v.Height + (Design.DH / 4))),
 				Constraint.RelativeToView(pModels, (p, v) => (v.Width - (Design.DP) - (Design.DH))),
@@ -201,8 +201,8 @@ namespace AlsaRex.Pages
 
 			Rl.Children.Add(
 				btScanCode,
-				Constraint.RelativeToView(enDeviceEmei, (p, v) => (v.X + v.Width + Design.DP)),
-				Constraint.RelativeToView(enDeviceEmei, (p, v) => (v.Y)),
+				Constraint.RelativeToView(enDeviceImei, (p, v) => (v.X + v.Width + Design.DP)),
+				Constraint.RelativeToView(enDeviceImei, (p, v) => (v.Y)),
 				Constraint.RelativeToParent(p => (Design.DH)),
 				Constraint.RelativeToParent(p => (Design.DH))
 				);
@@ -210,7 +210,7 @@ namespace AlsaRex.Pages
 			Rl.Children.Add(
 				enDeviceName,
 				Constraint.RelativeToView(pModels, (p, v) => (v.X)),
-				Constraint.RelativeToView(enDeviceEmei, (p, v) => (v.Y + v.Height + (Design.DH / 4))),
+				Constraint.RelativeToView(enDeviceImei, (p, v) => (v.Y + v.Height + (Design.DH / 4))),
 				Constraint.RelativeToView(pModels, (p, v) => (v.Width)),
 				Constraint.RelativeToParent(p => (Design.DH))
 				);

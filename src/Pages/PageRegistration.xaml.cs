@@ -138,8 +138,8 @@ namespace AlsaRex.Pages
 
                     // A true result means the login already exists on the server, and registration
                     // stops here.
-                    var ex = await HttpRest.CheckUserId(HttpRest.UserIdType.Login, enLogin.Text);
-                    if (ex)
+                    var exists = await HttpRest.CheckUserId(HttpRest.UserIdType.Login, enLogin.Text);
+                    if (exists)
                     {
                         StopLoading();
                         await DisplayAlert(AppResources.RegTitle, AppResources.RegExLogin, "OK");

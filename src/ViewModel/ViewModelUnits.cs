@@ -96,18 +96,18 @@ public ObservableCollection<Unit> Units
             
             // An empty filter keeps all units; otherwise a unit matches when any non-null name,
             // code, plate or SIM contains the text, ignoring case. A null text throws here.
-            var _u = keepUnits.OrderByDescending(t => t.LastSend).Where(t => { return (_text!="")?(((t.Name != null) ? t.Name.ToLower().Contains(text.ToLower()) : false) || ((t.Code != null) ? t.Code.ToLower().Contains(text.ToLower()) : false) || ((t.LicensePlate != null) ? t.LicensePlate.ToLower().Contains(text.ToLower()) : false) || ((t.PhoneSim != null) ? t.PhoneSim.ToLower().Contains(text.ToLower()) : false)):true; }).ToList();
+            var filtered = keepUnits.OrderByDescending(t => t.LastSend).Where(t => { return (_text!="")?(((t.Name != null) ? t.Name.ToLower().Contains(text.ToLower()) : false) || ((t.Code != null) ? t.Code.ToLower().Contains(text.ToLower()) : false) || ((t.LicensePlate != null) ? t.LicensePlate.ToLower().Contains(text.ToLower()) : false) || ((t.PhoneSim != null) ? t.PhoneSim.ToLower().Contains(text.ToLower()) : false)):true; }).ToList();
             bool IsDifferent = false;
             // The visible list is rebuilt only when the count or the order of Ids changes, so an
             // unchanged result raises no collection events.
-            if (Units.Count != _u.Count) IsDifferent = true;
+            if (Units.Count != filtered.Count) IsDifferent = true;
             else
             {
-                foreach (Unit u in _u)
+                foreach (Unit u in filtered)
                 {
                     // IndexOf gives the position in the new list; if the same unit appears twice
                     // it returns the first position.
-                    if (Units[_u.IndexOf(u)].Id != u.Id)
+                    if (Units[filtered.IndexOf(u)].Id != u.Id)
                     {
                         IsDifferent = true;
                         break;
@@ -117,7 +117,7 @@ public ObservableCollection<Unit> Units
             if (IsDifferent)
             {
                 Units.Clear();
-                foreach (Unit u in _u)
+                foreach (Unit u in filtered)
                 {
                     Units.Add(u);
                 }

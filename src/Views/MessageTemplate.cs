@@ -17,7 +17,7 @@ namespace AlsaRex.Views
 		/// </summary>
 		public MessageTemplate()
 		{
-			Label date = new ExtendedLabel 
+			Label shortMessage = new ExtendedLabel 
 			{ 
 				TextColor = Design.ButtonTextLight,
 				HorizontalTextAlignment = TextAlignment.Start, 
@@ -26,7 +26,7 @@ namespace AlsaRex.Views
 				FontSize=Device.GetNamedSize (NamedSize.Small, typeof(Label)), 
 				LineBreakMode = LineBreakMode.TailTruncation
 			};
-			Label message = new ExtendedLabel 
+			Label titleDate = new ExtendedLabel 
 			{
 				TextColor = Design.ButtonTextLight, 
 				HorizontalTextAlignment=TextAlignment.Start, 
@@ -57,37 +57,36 @@ namespace AlsaRex.Views
 					ProgramData.PMap.vMap.UpdateMap(MapModes.SingleUnit);
 				})
 			};
-			message.SetBinding (Label.FormattedTextProperty, (PushMessage m) => m.TitleDate);
-			// The label named date shows ShortMessage, while message (above) shows TitleDate, so
-			// the top line is title and date and the second line is the short text.
-			date.SetBinding(Label.FormattedTextProperty, (PushMessage m)=>m.ShortMessage);
+			titleDate.SetBinding (Label.FormattedTextProperty, (PushMessage m) => m.TitleDate);
+			// The top line is the date and the second line is the short text.
+			shortMessage.SetBinding(Label.FormattedTextProperty, (PushMessage m)=>m.ShortMessage);
 			longMessage.SetBinding (Label.FormattedTextProperty, (PushMessage m)=>m.LongMessage);
 			buttonShow.SetBinding (View.IsVisibleProperty, (PushMessage m)=>m.ButtonVisible);
-			StackLayout content00 = new StackLayout {Spacing = Design.DP, Orientation=StackOrientation.Horizontal, Children = { new BoxView { WidthRequest=25, HorizontalOptions = LayoutOptions.Start }, longMessage }};
+			StackLayout longRow = new StackLayout {Spacing = Design.DP, Orientation=StackOrientation.Horizontal, Children = { new BoxView { WidthRequest=25, HorizontalOptions = LayoutOptions.Start }, longMessage }};
 			// The long text row only takes space while the message is Selected; the narrow box
 			// indents it under the title.
-			content00.SetBinding (View.IsVisibleProperty, (PushMessage m)=>m.Selected);
-			StackLayout content0 = new StackLayout 
+			longRow.SetBinding (View.IsVisibleProperty, (PushMessage m)=>m.Selected);
+			StackLayout texts = new StackLayout 
 			{ 
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				Spacing = Design.DP, 
 				Orientation=StackOrientation.Vertical, 
 				HeightRequest = Design.DH*1.5,
-				Children = {message, date}
+				Children = {titleDate, shortMessage}
 			};
-			StackLayout content = new StackLayout 
+			StackLayout topRow = new StackLayout 
 			{
 				Spacing=Design.DP, 
 				Orientation=StackOrientation.Horizontal,
 				HeightRequest=Design.DH*1.5,
-				Children={content0, buttonShow}
+				Children={texts, buttonShow}
 			};
 			View = new StackLayout 
 			{
 				Spacing = 0,
 				Orientation=StackOrientation.Vertical,
 				MinimumHeightRequest = Design.DH*1.5,
-				Children ={ content, content00 }
+				Children ={ topRow, longRow }
 			};
 		}
 

@@ -414,7 +414,7 @@ namespace AlsaRex.Views
                 Constraint.RelativeToParent(p => {return 0;}),
                 Constraint.RelativeToParent(p => {return 0;}),
                 Constraint.RelativeToParent(p => {return p.Width;}),
-                Constraint.RelativeToParent(p => {return PageMap.ExpKoef * Design.MapHeight - PageMap.RlW - Design.DH * 4; })
+                Constraint.RelativeToParent(p => {return PageMap.ExpKoef * Design.MapHeight - PageMap.ButtonBarHeight - Design.DH * 4; })
             );
             // No height constraint is given, so the list sizes to its rows. Its top follows the
             // diagram's current height, so a diagram height change moves the list with it.

@@ -36,7 +36,7 @@ namespace AlsaRex.Views
 		private readonly ViewCircleButton _bTracking;
 		private readonly ViewSpeedLegend _legend;
 
-		private readonly double _bSize = PageMap.RlW - Design.DP * 2;
+		private readonly double _bSize = PageMap.ButtonBarHeight - Design.DP * 2;
 		private readonly double _bOffset = Design.DP * 2;
 		public bool IsActiveMode = true;
 		private readonly List<ViewCircleButtonLite> _buttons;
@@ -149,7 +149,7 @@ namespace AlsaRex.Views
 				Constraint.RelativeToParent(p => Design.DP),
 				Constraint.RelativeToParent(p => Design.DH * 1.5), Constraint.RelativeToParent(p => Design.DH * 1.5));
 
-			var _bWidth = 0d;
+			var slotWidth = 0d;
 			foreach (var v in _buttons)
 			{
 				int i = _buttons.IndexOf(v);
@@ -157,17 +157,17 @@ namespace AlsaRex.Views
 					Constraint.RelativeToParent(p =>
 					{
 						// The bottom row is split into 5 equal slots, one per button, and each
-						// button is centred in its slot. For a width of 400 with DP 10 and RlW 50,
+						// button is centred in its slot. For a width of 400 with DP 10 and ButtonBarHeight 50,
 						// each slot is 76 wide and the third button (i = 2) starts at 20 + 152 +
 						// 13 = 185.
-						_bWidth = (p.Width - Design.DP*2)/5;
-						return 2*Design.DP + _bWidth*i + (_bWidth - PageMap.RlW)/2;
+						slotWidth = (p.Width - Design.DP*2)/5;
+						return 2*Design.DP + slotWidth*i + (slotWidth - PageMap.ButtonBarHeight)/2;
 					}),
 					Constraint.RelativeToParent(p => (ButtonsHide) ?
-						p.Height - (PageMap.RlW - Design.DP)
-						: p.Height - (PageMap.RlW * 2 - Design.DP)),
-					Constraint.RelativeToParent(p => PageMap.RlW - Design.DP*2),
-					Constraint.RelativeToParent(p => PageMap.RlW - Design.DP*2));
+						p.Height - (PageMap.ButtonBarHeight - Design.DP)
+						: p.Height - (PageMap.ButtonBarHeight * 2 - Design.DP)),
+					Constraint.RelativeToParent(p => PageMap.ButtonBarHeight - Design.DP*2),
+					Constraint.RelativeToParent(p => PageMap.ButtonBarHeight - Design.DP*2));
 			}
 
 			// The zoom-in, zoom-out and tracking buttons are stacked on the right edge, with the
@@ -201,9 +201,9 @@ namespace AlsaRex.Views
 			{
 				var i = _buttons.IndexOf(v);
 				v.ScaleTo(ButtonsHide ? 0 : 1, 200, Easing.CubicInOut);
-				v.LayoutTo(new Rectangle(2*Design.DP + w*i + (w - PageMap.RlW)/2,
-					(ButtonsHide) ? Height - (PageMap.RlW - Design.DP) : Height - (PageMap.RlW*2 - Design.DP),
-					PageMap.RlW - Design.DP*2, PageMap.RlW - Design.DP*2), 200, Easing.CubicInOut);
+				v.LayoutTo(new Rectangle(2*Design.DP + w*i + (w - PageMap.ButtonBarHeight)/2,
+					(ButtonsHide) ? Height - (PageMap.ButtonBarHeight - Design.DP) : Height - (PageMap.ButtonBarHeight*2 - Design.DP),
+					PageMap.ButtonBarHeight - Design.DP*2, PageMap.ButtonBarHeight - Design.DP*2), 200, Easing.CubicInOut);
 			}
 		}
 
@@ -308,12 +308,12 @@ namespace AlsaRex.Views
 			var unit = ProgramData.Units.First(u => u.Id == uId);
 			if (unit == null)
 				return;
-			var trck = new Track();
-			trck.CalculateTrack(ProgramData.CurrUser, unit, positions, s, e, false);
+			var track = new Track();
+			track.CalculateTrack(ProgramData.CurrUser, unit, positions, s, e, false);
 
 			// Parkings and idling are both controlled by the ShowParkings setting.
 			if (ProgramData.Settings.ShowParkings)
-				foreach (var p in trck.Parkings)
+				foreach (var p in track.Parkings)
 					_googleMap.Pins.Add(GetPin("parking", new Position(p.StartPoint.Latitude, p.StartPoint.Longitude),
 						AppResources.TitlePinParking + " " + p.StartPoint.SentOn.ToLocalTime().ToString("dd.MM.yy HH:mm"),
 						p.Time.GetTimeString(),
@@ -321,7 +321,7 @@ namespace AlsaRex.Views
 
 			
 			if (ProgramData.Settings.ShowParkings)
-				foreach (var i in trck.Idling)
+				foreach (var i in track.Idling)
 					_googleMap.Pins.Add(GetPin("idling", new Position(i.StartPoint.Latitude, i.StartPoint.Longitude),
 						AppResources.TitlePinIdling + " " + i.StartPoint.SentOn.ToLocalTime().ToString("dd.MM.yy HH:mm"),
 						i.Time.GetTimeString(),
@@ -329,18 +329,18 @@ namespace AlsaRex.Views
 
 
 			if (ProgramData.Settings.ShowSpeedings)
-				foreach (var s1 in trck.Speeding)
-					_googleMap.Pins.Add(GetPin("speeding", new Position(s1.Latitude, s1.Longitude),
-						AppResources.TitlePinSpeeding + " " + s1.SentOn.ToLocalTime().ToString("dd.MM.yy HH:mm"), s1.Speed + AppResources.TitleSpeed,
+				foreach (var speeding in track.Speeding)
+					_googleMap.Pins.Add(GetPin("speeding", new Position(speeding.Latitude, speeding.Longitude),
+						AppResources.TitlePinSpeeding + " " + speeding.SentOn.ToLocalTime().ToString("dd.MM.yy HH:mm"), speeding.Speed + AppResources.TitleSpeed,
 						-4));
 
 			if (ProgramData.Settings.ShowFuelings)
-				foreach (var f in trck.FuelPoints)
+				foreach (var f in track.FuelPoints)
 					_googleMap.Pins.Add(GetPin("fueling", new Position(f.Latitude, f.Longitude),
 						AppResources.TitlePinFueling + " " + f.SentOn.ToLocalTime().ToString("dd.MM.yy HH:mm"), AppResources.TitleFueling,
 						-4));
 
-			ProgramData.PMap.vUnit.VHistory.UpdateInfo(trck);
+			ProgramData.PMap.vUnit.VHistory.UpdateInfo(track);
 		}
 
 		private Pin GetPin(string icon, Position p, string label, string adress, int tag)
@@ -431,10 +431,10 @@ namespace AlsaRex.Views
 		{
 			// The white line is 4 units wider and is added before the coloured line, so it shows
 			// as an outline on both sides of the track.
-			var _pl = new Polyline { StrokeWidth = _strokeWidth + 4, StrokeColor = Color.White };
+			var backLine = new Polyline { StrokeWidth = _strokeWidth + 4, StrokeColor = Color.White };
 			foreach (var p in pl.Positions)
-				_pl.Positions.Add(p);
-			_googleMap.Polylines.Add(_pl);
+				backLine.Positions.Add(p);
+			_googleMap.Polylines.Add(backLine);
 		}
 
 		public void UpdateSinglePin(Unit unit = null, bool newUnit = false)

@@ -77,19 +77,19 @@ namespace AlsaRex.Views
                 Constraint.RelativeToParent(p => p.Width/2 - 2*Design.DP),
                 Constraint.RelativeToParent(p => Design.DH));
 
-            // Height leaves room for the bottom margin and PageMap.RlW below the buttons, e.g.
-            // parent 800, buttons ending at 100, DP 10, RlW 60 gives 800-20-60-100 = 620.
+            // Height leaves room for the bottom margin and PageMap.ButtonBarHeight below the buttons, e.g.
+            // parent 800, buttons ending at 100, DP 10, ButtonBarHeight 60 gives 800-20-60-100 = 620.
             Children.Add(_vPushMessages,
                 Constraint.RelativeToParent(p => Design.DP),
                 Constraint.RelativeToView(_bPushMessages, (p, v) => v.Height + v.Y + Design.DP),
                 Constraint.RelativeToParent(p => p.Width - 2*Design.DP),
-                Constraint.RelativeToView(_bPushMessages, (p, v) => p.Height - 2*Design.DP - PageMap.RlW - (v.Height+v.Y)));
+                Constraint.RelativeToView(_bPushMessages, (p, v) => p.Height - 2*Design.DP - PageMap.ButtonBarHeight - (v.Height+v.Y)));
 
             // Same frame as the push-message view, because the two replace each other in one slot.
             Children.Add(_vNews, Constraint.RelativeToParent(p => Design.DP),
                 Constraint.RelativeToView(_bPushMessages, (p, v) => v.Height + v.Y + Design.DP),
                 Constraint.RelativeToParent(p => p.Width - 2*Design.DP),
-                Constraint.RelativeToView(_bPushMessages, (p, v) => p.Height - 2*Design.DP - PageMap.RlW - (v.Height + v.Y)));
+                Constraint.RelativeToView(_bPushMessages, (p, v) => p.Height - 2*Design.DP - PageMap.ButtonBarHeight - (v.Height + v.Y)));
         }
 
         public void ShowNotifications()

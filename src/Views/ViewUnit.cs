@@ -82,10 +82,10 @@ namespace AlsaRex.Views
 
 			// Positioned under the bCaps button row, so all three tab panes begin directly below
 			// the buttons; height leaves room for four DH rows (title, two-row summary, buttons)
-			// plus PageMap.RlW.
-			Children.Add(_vCaps, Constraint.RelativeToParent(p => 0), Constraint.RelativeToView(bCaps, (p, v) => v.Height + v.Y), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH * 4 - PageMap.RlW));
-			Children.Add(VHistory, Constraint.RelativeToParent(p => 0), Constraint.RelativeToView(bCaps, (p, v) => v.Height + v.Y), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH * 4 - PageMap.RlW));
-			Children.Add(_vCommands, Constraint.RelativeToParent(p => 0), Constraint.RelativeToView(bCaps, (p, v) => v.Height + v.Y), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH * 4 - PageMap.RlW));
+			// plus PageMap.ButtonBarHeight.
+			Children.Add(_vCaps, Constraint.RelativeToParent(p => 0), Constraint.RelativeToView(bCaps, (p, v) => v.Height + v.Y), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH * 4 - PageMap.ButtonBarHeight));
+			Children.Add(VHistory, Constraint.RelativeToParent(p => 0), Constraint.RelativeToView(bCaps, (p, v) => v.Height + v.Y), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH * 4 - PageMap.ButtonBarHeight));
+			Children.Add(_vCommands, Constraint.RelativeToParent(p => 0), Constraint.RelativeToView(bCaps, (p, v) => v.Height + v.Y), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - Design.DH * 4 - PageMap.ButtonBarHeight));
 		}
 
 		/// <summary>

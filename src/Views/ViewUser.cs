@@ -59,18 +59,18 @@ namespace AlsaRex.Views
             Constraint.RelativeToParent(parent => { return Design.DH; }));
 
             // Height fills the gap between the buttons and the exit button, reserving the exit row
-            // (DH + 4*DP) and PageMap.RlW at the bottom; it can go negative on short screens.
+            // (DH + 4*DP) and PageMap.ButtonBarHeight at the bottom; it can go negative on short screens.
             Children.Add(settings,
             Constraint.RelativeToParent(parent => { return Design.DP; }),
             Constraint.RelativeToView(bsettings, (parent,v) => { return v.Height + v.Y + Design.DP; }),
             Constraint.RelativeToParent(parent => {  return parent.Width - 2*Design.DP; }),
-            Constraint.RelativeToView(bsettings, (parent, v) => { return parent.Height - (Design.DH + 4 * Design.DP) - PageMap.RlW- (v.Height+v.Y); }));
+            Constraint.RelativeToView(bsettings, (parent, v) => { return parent.Height - (Design.DH + 4 * Design.DP) - PageMap.ButtonBarHeight- (v.Height+v.Y); }));
 
             // On tablets the exit button takes the middle fifth of the width; on phones it keeps a
             // DH*1.5 inset on each side.
             Children.Add(bpower,
             Constraint.RelativeToParent(parent => { return Design.IsTablet? parent.Width*2/5: Design.DH * 1.5; }),
-            Constraint.RelativeToParent(parent => { return parent.Height - (Design.DH + 2 * Design.DP) - PageMap.RlW; }),
+            Constraint.RelativeToParent(parent => { return parent.Height - (Design.DH + 2 * Design.DP) - PageMap.ButtonBarHeight; }),
             Constraint.RelativeToParent(parent => { return Design.IsTablet? parent.Width * 1 / 5: parent.Width - 2 * Design.DH * 1.5; }),
             Constraint.RelativeToParent(parent => { return Design.DH; }));
 
