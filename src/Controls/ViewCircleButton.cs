@@ -145,7 +145,7 @@ namespace AlsaRex.Controls
 
         public object CommandParameter {
             get {
-                return (object)GetValue(CommandParameterProperty);
+                return GetValue(CommandParameterProperty);
             }
             set {
                 SetValue(CommandParameterProperty, value);

@@ -138,17 +138,17 @@ namespace AlsaRex.DataClasses
 		private static double LatLngDist(double lat1, double lon1, double lat2, double lon2)
 		{
 			double theta = lon1 - lon2;
-			return (double)(rad2deg(Math.Acos(Math.Min(1, (Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2))) + (Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta)))))) * 60 * 1.1515 * 1.609344);
+			return rad2deg(Math.Acos(Math.Min(1, (Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2))) + (Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta)))))) * 60 * 1.1515 * 1.609344;
 		}
 
 		private static double deg2rad(double deg)
 		{
-			return (double)(deg * Math.PI / 180.0);
+			return deg * Math.PI / 180.0;
 		}
 
 		private static double rad2deg(double rad)
 		{
-			return (double)(rad * 180.0 / Math.PI);
+			return rad * 180.0 / Math.PI;
 		}
 
 		/// <summary>
@@ -439,7 +439,7 @@ namespace AlsaRex.DataClasses
             {
                 if (i == points.Count) 
                     break;
-                sumFuelLeft += (float)points[i].FuelLeft;
+                sumFuelLeft += points[i].FuelLeft;
                 n++;
             }
             
@@ -455,13 +455,13 @@ namespace AlsaRex.DataClasses
             if (index < 0) index = 0;
             var index2 = index + len;
             if (index2 > points.Count - 1) index2 = points.Count - 1;
-            float minFuelLeft = (float)points[index].FuelLeft;
+            float minFuelLeft = points[index].FuelLeft;
             for (int i = index+1; i < index2; i++)
             {
                 if (i == points.Count) 
                     break;
-                if ((float)points[i].FuelLeft < minFuelLeft)
-                    minFuelLeft = (float)points[i].FuelLeft;
+                if (points[i].FuelLeft < minFuelLeft)
+                    minFuelLeft = points[i].FuelLeft;
             }
             
             return minFuelLeft;
@@ -472,13 +472,13 @@ namespace AlsaRex.DataClasses
             if (index < 0) index = 0;
             var index2 = index + len;
             if (index2 > points.Count - 1) index2 = points.Count - 1;
-            float maxFuelLeft = (float)points[index].FuelLeft;
+            float maxFuelLeft = points[index].FuelLeft;
             for (int i = index+1; i < index2; i++)
             {
                 if (i == points.Count) 
                     break;
-                if ((float)points[i].FuelLeft > maxFuelLeft)
-                    maxFuelLeft = (float)points[i].FuelLeft;
+                if (points[i].FuelLeft > maxFuelLeft)
+                    maxFuelLeft = points[i].FuelLeft;
             }
              
             return maxFuelLeft;
@@ -535,6 +535,6 @@ namespace AlsaRex.DataClasses
             get { return String.Format("0 / {0} / {1} {2}", SpeedMax.ToString("N0"), SpeedAvg.ToString("N0"), AppResources.TitleSpeed); }
         }
 
-        public object lengthTrack { get; private set; }
+        public string lengthTrack { get; private set; }
 	}
 }

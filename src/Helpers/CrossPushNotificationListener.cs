@@ -39,9 +39,9 @@ namespace AlsaRex.Helpers
                     message = val.aps.alert.body;
                     bool running =  false;
                     // If the "running" key is missing, the app counts as not running.
-                    if (((IDictionary<String, Object>)Application.Current.Properties).ContainsKey("running"))
+                    if (Application.Current.Properties.ContainsKey("running"))
                     {
-                        running = Convert.ToBoolean(((IDictionary<String, Object>)Application.Current.Properties)["running"]);
+                        running = Convert.ToBoolean(Application.Current.Properties["running"]);
                     }
                     // The message is shown in the app only when it is running, a user is signed in
                     // and a page is available to show it.
@@ -86,9 +86,9 @@ namespace AlsaRex.Helpers
         public bool ShouldShowNotification()
         {
             bool running = false;
-            if (((IDictionary<String, Object>)Application.Current.Properties).ContainsKey("running"))
+            if (Application.Current.Properties.ContainsKey("running"))
             {
-                running = Convert.ToBoolean(((IDictionary<String, Object>)Application.Current.Properties)["running"]);
+                running = Convert.ToBoolean(Application.Current.Properties["running"]);
             }
             if (running && ProgramData.App != null && ProgramData.CurrUser != null && ProgramData.CurrentPage != null)
             {

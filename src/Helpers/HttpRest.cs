@@ -79,8 +79,7 @@ namespace AlsaRex.Helpers
             {
                 if (string.IsNullOrWhiteSpace(ProgramData.AppToken)) return false;
                 string provider = Device.OS == TargetPlatform.iOS ? "Apns" : "Gcm";
-                string t = ProgramData.AppToken;
-                string pushTok = "addpushtoken&PushToken={\"Provider\":\"" + provider + "\",\"Token\":\"" + t + "\"}";
+                string pushTok = "addpushtoken&PushToken={\"Provider\":\"" + provider + "\",\"Token\":\"" + ProgramData.AppToken + "\"}";
                 var result = await Client.GetAsync(new Uri(ProgramData.ServerName + "s.ashx?action=" + pushTok));
                 if (result.StatusCode != System.Net.HttpStatusCode.OK)
                     return false;
@@ -117,11 +116,8 @@ namespace AlsaRex.Helpers
                 var obj = JsonConvert.DeserializeObject<UnitsInfoResult>(json);
                 if (obj.Status == "OK")
                 {
-                    string fff = string.Empty;
                     foreach (UnitInfo i in obj.Result)
                     {
-                        if (i.ShowInRegistrationList)
-                            fff += i + Environment.NewLine;
                         ProgramData.UnitsInfo.Add(i);
                     }
 
@@ -166,10 +162,6 @@ namespace AlsaRex.Helpers
 
                     Task.Run(async () =>
                     {
-                        foreach (Unit u in ProgramData.Units.ToList())
-                        {
-                            var title = u.UnitTitle;
-                        }
                         foreach (Unit u in ProgramData.Units.Where(unit => unit.LastPos != null && unit.LastPos.Geocode == null).ToList())
                         {
                             try
@@ -178,9 +170,8 @@ namespace AlsaRex.Helpers
                                 var addresses = await Position.Geocoder.GetAddressesForPositionAsync(new Xamarin.Forms.GoogleMaps.Position(u.LastPos.Latitude, u.LastPos.Longitude));
                                 u.LastPos.Geocode = addresses.ToList();
                             }
-                            catch (Exception ex)
+                            catch
                             {
-                                string s = ex.Message;
                             }
                         }
                     });
@@ -243,7 +234,7 @@ namespace AlsaRex.Helpers
                 Unit u = ProgramData.Units.FirstOrDefault(unit => unit.Id == id);
                 if (u == null) return false;
                 var toDate = Encode(from.AddMilliseconds(100));
-                long since = (long)((toDate.Ticks - ProgramData.StartDate.Ticks) / 10000);
+                long since = (toDate.Ticks - ProgramData.StartDate.Ticks) / 10000;
 
                 var result = await Client.GetAsync(ProgramData.ServerName + "s.ashx?action=getlastpositions&ids=" + id + "&since=" + since);
                 if (result.StatusCode != System.Net.HttpStatusCode.OK)
@@ -276,9 +267,8 @@ namespace AlsaRex.Helpers
                             var addresses = await Position.Geocoder.GetAddressesForPositionAsync(new Xamarin.Forms.GoogleMaps.Position(p.Latitude, p.Longitude));
                             p.Geocode = addresses.ToList();
                         }
-                        catch (Exception ex)
+                        catch
                         {
-                            string s = ex.Message;
                         }
                     }
                     DependencyService.Get<ISqLite>().HideToast();
@@ -301,8 +291,8 @@ namespace AlsaRex.Helpers
             {
                 Unit u = ProgramData.Units.FirstOrDefault(unit => unit.Id == id);
                 if (u == null) return null;
-                long st = (long)((from.Ticks - ProgramData.StartDate.Ticks) / 10000);
-                long fn = (long)((to.Ticks - ProgramData.StartDate.Ticks) / 10000);
+                long st = (from.Ticks - ProgramData.StartDate.Ticks) / 10000;
+                long fn = (to.Ticks - ProgramData.StartDate.Ticks) / 10000;
 
                 if (st > fn) return null;
 
@@ -637,13 +627,13 @@ namespace AlsaRex.Helpers
 
         private static string GetStringCheckBlockResult(byte res)
         {
-            if (res == (byte)1)
+            if (res == 1)
                 return AppResources.RegBlockDuplicate;
-            else if (res == (byte)2)
+            else if (res == 2)
                 return AppResources.RegBlockCodeNotFound;
-            else if (res == (byte)4)
+            else if (res == 4)
                 return AppResources.RegBlockHasUser;
-            else if (res == (byte)8)
+            else if (res == 8)
                 return AppResources.RegBlockTypeNotMatch;
             return string.Empty;
         }
@@ -713,9 +703,8 @@ namespace AlsaRex.Helpers
                 }
                 return false;
             }
-            catch (Exception ex)
+            catch
             {
-                string s = ex.Message;
                 if (checkConnection)
                     if (!await IsConnected())
                         return false;

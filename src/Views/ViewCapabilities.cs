@@ -40,7 +40,7 @@ namespace AlsaRex.Views
             };
             // Only one GPS level image is meant to be visible at a time; the flags on LastPos
             // choose which one.
-            CarGpsLowPanic.SetBinding(IsVisibleProperty, $"LastPos.Car_Gps_Low_Panic");
+            CarGpsLowPanic.SetBinding(IsVisibleProperty, "LastPos.Car_Gps_Low_Panic");
             rlCarImages.Children.Add(CarGpsLowPanic,
                 Constraint.RelativeToParent(p => p.Width * 21 / 27),
                 Constraint.RelativeToParent(p => p.Height * 21 / 27),
@@ -64,7 +64,7 @@ namespace AlsaRex.Views
                 Source = "car_gps_middle_low",
                 Aspect = Aspect.AspectFit
             };
-            CarGpsMiddleLow.SetBinding(IsVisibleProperty, $"LastPos.Car_Gps_Middle_Low");
+            CarGpsMiddleLow.SetBinding(IsVisibleProperty, "LastPos.Car_Gps_Middle_Low");
             rlCarImages.Children.Add(CarGpsMiddleLow,
                 Constraint.RelativeToParent(p => p.Width * 21 / 27),
                 Constraint.RelativeToParent(p => p.Height * 21 / 27),
@@ -138,7 +138,7 @@ namespace AlsaRex.Views
                 Source = "car_gsm_middle_low",
                 Aspect = Aspect.AspectFit
             };
-            CarGsmMiddleLow.SetBinding(IsVisibleProperty, $"LastPos.Car_Gsm_Middle_Low");
+            CarGsmMiddleLow.SetBinding(IsVisibleProperty, "LastPos.Car_Gsm_Middle_Low");
             rlCarImages.Children.Add(CarGsmMiddleLow,
                 Constraint.RelativeToParent(p => p.Width * 2 / 27),
                 Constraint.RelativeToParent(p => p.Height * 21 / 27),
@@ -188,7 +188,7 @@ namespace AlsaRex.Views
                 Source = "car_battery_low_panic",
                 Aspect = Aspect.AspectFit
             };
-            CarBatteryLowPanic.SetBinding(IsVisibleProperty, $"LastPos.Car_Battery_Low_Panic");
+            CarBatteryLowPanic.SetBinding(IsVisibleProperty, "LastPos.Car_Battery_Low_Panic");
             rlCarImages.Children.Add(CarBatteryLowPanic,
                 Constraint.RelativeToParent(p => p.Width * 21 / 27),
                 Constraint.RelativeToParent(p => p.Height * 3 / 27),
@@ -212,7 +212,7 @@ namespace AlsaRex.Views
                 Source = "car_battery_middle_low",
                 Aspect = Aspect.AspectFit
             };
-            carBatteryMiddleLow.SetBinding(IsVisibleProperty, $"LastPos.Car_Battery_Middle_Low");
+            carBatteryMiddleLow.SetBinding(IsVisibleProperty, "LastPos.Car_Battery_Middle_Low");
             rlCarImages.Children.Add(carBatteryMiddleLow,
                 Constraint.RelativeToParent(p => p.Width * 21 / 27),
                 Constraint.RelativeToParent(p => p.Height * 3 / 27),
@@ -262,7 +262,7 @@ namespace AlsaRex.Views
                 Source = "car_power_low_panic",
                 Aspect = Aspect.AspectFit
             };
-            CarPowerLowPanic.SetBinding(IsVisibleProperty, $"LastPos.Car_Power_Low_Panic");
+            CarPowerLowPanic.SetBinding(IsVisibleProperty, "LastPos.Car_Power_Low_Panic");
             rlCarImages.Children.Add(CarPowerLowPanic,
                 Constraint.RelativeToParent(p => p.Width * 21 / 27),
                 Constraint.RelativeToParent(p => p.Height * 13 / 27),
@@ -310,7 +310,7 @@ namespace AlsaRex.Views
                 Source = "car_power_high_over",
                 Aspect = Aspect.AspectFit
             };
-            CarPowerHighOver.SetBinding(IsVisibleProperty, $"LastPos.Car_Power_High_Over");
+            CarPowerHighOver.SetBinding(IsVisibleProperty, "LastPos.Car_Power_High_Over");
             rlCarImages.Children.Add(CarPowerHighOver,
                 Constraint.RelativeToParent(p => p.Width * 21 / 27),
                 Constraint.RelativeToParent(p => p.Height * 13 / 27),
@@ -336,7 +336,7 @@ namespace AlsaRex.Views
                 Source = "car_ignition_off",
                 Aspect = Aspect.AspectFit
             };
-            CarIgnitionOff.SetBinding(IsVisibleProperty, $"LastPos.Car_Ignition_Off");
+            CarIgnitionOff.SetBinding(IsVisibleProperty, "LastPos.Car_Ignition_Off");
             rlCarImages.Children.Add(CarIgnitionOff,
                 Constraint.RelativeToParent(p => p.Width * 11.5 / 27),
                 Constraint.RelativeToParent(p => p.Height * 5 / 27),
@@ -348,7 +348,7 @@ namespace AlsaRex.Views
                 Source = "car_ignition_block",
                 Aspect = Aspect.AspectFit
             };
-            CarIgnitionBlock.SetBinding(IsVisibleProperty, $"LastPos.Car_Ignition_Blocked");
+            CarIgnitionBlock.SetBinding(IsVisibleProperty, "LastPos.Car_Ignition_Blocked");
             rlCarImages.Children.Add(CarIgnitionBlock,
                 Constraint.RelativeToParent(p => p.Width * 11.5 / 27),
                 Constraint.RelativeToParent(p => p.Height * 5 / 27),
@@ -627,16 +627,16 @@ namespace AlsaRex.Views
             };
             // The value is bound to FormattedText, so the bound property must provide formatted
             // text rather than a plain string.
-            elValue.SetBinding(Label.FormattedTextProperty, $"{binding}");
+            elValue.SetBinding(Label.FormattedTextProperty, binding);
             // Only the power and battery rows get a bound text colour. Every other value uses the
             // label's default colour.
             if (binding == "LastPos.PowerTitle")
             {
-                elValue.SetBinding(Label.TextColorProperty, $"LastPos.PowerAlarmTitleColor");
+                elValue.SetBinding(Label.TextColorProperty, "LastPos.PowerAlarmTitleColor");
             }
             if (binding == "LastPos.BatteryTitle")
             {
-                elValue.SetBinding(Label.TextColorProperty, $"LastPos.BatteryAlarmTitleColor");
+                elValue.SetBinding(Label.TextColorProperty, "LastPos.BatteryAlarmTitleColor");
             }
             var slValues = new StackLayout
             {

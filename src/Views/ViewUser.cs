@@ -35,7 +35,7 @@ namespace AlsaRex.Views
                                  Constraint.RelativeToParent(parent => { return 0; }),
                                  Constraint.RelativeToParent(parent => { return parent.Width; }),
                                  Constraint.RelativeToParent(parent => { return Design.DH; }));
-            Children.Add(new Image() { Aspect = Aspect.Fill, Source = (FileImageSource)"shadowUp" }, Constraint.RelativeToParent(parent => { return 0; }),
+            Children.Add(new Image() { Aspect = Aspect.Fill, Source = "shadowUp" }, Constraint.RelativeToParent(parent => { return 0; }),
                            Constraint.RelativeToParent(parent => { return Design.DH; }),
                            Constraint.RelativeToParent(parent => { return parent.Width; }),
                            Constraint.RelativeToParent(parent => { return Design.DPshadow; }));
