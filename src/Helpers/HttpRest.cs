@@ -234,7 +234,7 @@ namespace AlsaRex.Helpers
                 Unit u = ProgramData.Units.FirstOrDefault(unit => unit.Id == id);
                 if (u == null) return false;
                 var toDate = Encode(from.AddMilliseconds(100));
-                long since = (toDate.Ticks - ProgramData.StartDate.Ticks) / 10000;
+                long since = (toDate.Ticks - ProgramData.StartDate.Ticks) / TimeSpan.TicksPerMillisecond;
 
                 var result = await Client.GetAsync(ProgramData.ServerName + "s.ashx?action=getlastpositions&ids=" + id + "&since=" + since);
                 if (result.StatusCode != System.Net.HttpStatusCode.OK)
@@ -291,8 +291,8 @@ namespace AlsaRex.Helpers
             {
                 Unit u = ProgramData.Units.FirstOrDefault(unit => unit.Id == id);
                 if (u == null) return null;
-                long st = (from.Ticks - ProgramData.StartDate.Ticks) / 10000;
-                long fn = (to.Ticks - ProgramData.StartDate.Ticks) / 10000;
+                long st = (from.Ticks - ProgramData.StartDate.Ticks) / TimeSpan.TicksPerMillisecond;
+                long fn = (to.Ticks - ProgramData.StartDate.Ticks) / TimeSpan.TicksPerMillisecond;
 
                 if (st > fn) return null;
 

@@ -156,11 +156,11 @@ namespace AlsaRex.Views
 				Children.Add(v,
 					Constraint.RelativeToParent(p =>
 					{
-						// The bottom row is split into 5 equal slots, one per button, and each
+						// The bottom row is split into equal slots, one per button, and each
 						// button is centred in its slot. For a width of 400 with DP 10 and ButtonBarHeight 50,
 						// each slot is 76 wide and the third button (i = 2) starts at 20 + 152 +
 						// 13 = 185.
-						slotWidth = (p.Width - Design.DP*2)/5;
+						slotWidth = (p.Width - Design.DP*2)/_buttons.Count;
 						return 2*Design.DP + slotWidth*i + (slotWidth - PageMap.ButtonBarHeight)/2;
 					}),
 					Constraint.RelativeToParent(p => (ButtonsHide) ?
@@ -196,7 +196,7 @@ namespace AlsaRex.Views
 			ButtonsHide = hide;
 			// This repeats the layout constraints so the animation ends exactly where layout would
 			// place the buttons.
-			var w = (Width - Design.DP*2)/5;
+			var w = (Width - Design.DP*2)/_buttons.Count;
 			foreach (var v in _buttons)
 			{
 				var i = _buttons.IndexOf(v);
