@@ -139,7 +139,7 @@ namespace AlsaRex.Controls
 		/// <summary>
 		/// Gets and sets the caption label's text.
 		/// </summary>
-		public string FAIcon
+		public string Text
 		{
 			get{ return _label.Text; }
 			set{_label.Text = value; }

@@ -447,17 +447,17 @@ namespace AlsaRex.Helpers
                     return false;
                 var json = await result.Content.ReadAsStringAsync();
                 if (json == null) return false;
-                var nots = JsonConvert.DeserializeObject<NotificationsResult>(json);
-                if (nots.Status == "OK")
+                var notifications = JsonConvert.DeserializeObject<NotificationsResult>(json);
+                if (notifications.Status == "OK")
                 {
                     ProgramData.Notifications.Clear();
-                    foreach (var t in nots.Result)
+                    foreach (var t in notifications.Result)
                     {
                         ProgramData.Notifications.Add(t);
                     }
                 }
                 DependencyService.Get<ISqLite>().HideToast();
-                return nots.Status == "OK";
+                return notifications.Status == "OK";
             }
             catch
             {
@@ -493,7 +493,7 @@ namespace AlsaRex.Helpers
             }
         }
 
-        public static async Task<bool> SetNotsReaded()
+        public static async Task<bool> SetNotificationsReaded()
         {
             try
             {

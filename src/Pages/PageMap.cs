@@ -216,7 +216,7 @@ namespace AlsaRex.Pages
             Task.Run(async () =>
             {
                 if (activeView == Views.News)
-                    await HttpRest.SetNotsReaded();
+                    await HttpRest.SetNotificationsReaded();
             });
 
         }

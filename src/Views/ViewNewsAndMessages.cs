@@ -96,7 +96,7 @@ namespace AlsaRex.Views
         {
              // Fire-and-forget: the tab switches at once without waiting for the server, and any
              // result or exception from this call is not observed.
-             Task.Run(async () => await HttpRest.SetNotsReaded());
+             Task.Run(async () => await HttpRest.SetNotificationsReaded());
 
             _bPushMessages.IsSelected = true;
             _bNews.IsSelected = false;

@@ -24,7 +24,7 @@ namespace AlsaRex.Views
             {
                 BackgroundColor = Color.Transparent,
                 HasUnevenRows = true,
-                ItemTemplate = new DataTemplate(() => new NotTemplate()),
+                ItemTemplate = new DataTemplate(() => new NotificationTemplate()),
                 SeparatorVisibility = SeparatorVisibility.None
             };
             // Clears the selection at once so rows never stay highlighted; the switch inside the
@@ -77,9 +77,9 @@ namespace AlsaRex.Views
     /// <summary>
     /// Row with one labelled switch; its text, state and command are bound to a Notification.
     /// </summary>
-    public class NotTemplate : ViewCell
+    public class NotificationTemplate : ViewCell
     {
-        public NotTemplate()
+        public NotificationTemplate()
         {
             var lMain = new LabelSwitch("");
 
